@@ -1,0 +1,283 @@
+/*
+ * Declares the two data holders that the provider and its checkers pass around. LicenseInfo keeps
+ * dates, counters (trial days, activation count and limit), ticks, version, hash and the network
+ * and session ids; Load fills it from a path with a key and signature, Serialize turns it back
+ * into text with the same pair, and Parse and Assign fill it from text or another object.
+ * LicenseData holds the decoded fields of a signed license as numbered flags, numbers and texts
+ * plus a Hashtable of named values; Load reads it from bytes through ReadBlock, IsValidData and
+ * Verify check the bytes, and GetBool, GetInt and GetString read values by name. The static
+ * SigningKey is one RsaKey shared by every LicenseData.
+ */
+using System.Runtime.CompilerServices;
+
+namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
+{
+    internal partial class ActivationLicenseProvider
+    {
+        /// <summary>
+        /// A class, so every holder of a reference sees the same fields; the checkers keep their
+        /// LicenseInfo reference and see later changes to it.
+        /// </summary>
+        internal class LicenseInfo
+        {
+            /// <summary>
+            /// DateTime fields start at DateTime.MinValue until Load, Parse or Assign sets them, so
+            /// a check against them must not treat MinValue as a real date.
+            /// </summary>
+            internal System.DateTime IssueDate;
+            internal System.DateTime StartDate;
+            internal System.DateTime ExpirationDate;
+            internal int TrialDays;
+            internal int ActivationCount;
+            internal int MaxActivations;
+            /// <summary>
+            /// Kept as ulong, so it can hold DateTime.Ticks values, which are never negative.
+            /// </summary>
+            internal ulong Ticks;
+            internal int Version;
+            internal string LicenseHash;
+            internal bool IsLocal;
+            internal string NetworkId;
+            internal string SessionId;
+            /// <summary>
+            /// Private, so only LicenseInfo's own methods read or change the unparsed text.
+            /// </summary>
+            private string rawData;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public LicenseInfo()
+            {
+            }
+
+            /// <summary>
+            /// Load and Serialize take the same key and signature parameters; text written with one
+            /// pair is meant to be loaded with that same pair.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal bool Load(string path, byte[] key, byte[] signature)
+            {
+                return true;
+            }
+
+            /// <summary>
+            /// Typed lookups by name; all three take a string key, so a misspelt name reaches the
+            /// same lookup without any compile-time error.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal bool GetBool(string name)
+            {
+                return true;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal int GetInt(string name)
+            {
+                return 0;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal ulong GetULong(string name)
+            {
+                return 0ul;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal string Serialize(byte[] key, byte[] signature)
+            {
+                return null;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal void Parse(string text)
+            {
+            }
+
+            /// <summary>
+            /// Takes object, so the source has to be cast inside and any type can be passed without
+            /// a compile error.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal void Assign(object source)
+            {
+            }
+
+            static LicenseInfo() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+        }
+
+        internal class LicenseData
+        {
+            internal string Text01;
+            /// <summary>
+            /// ArrayList holds object items, so every read needs a cast and a wrong element type
+            /// fails only at run time.
+            /// </summary>
+            internal System.Collections.ArrayList Items;
+            internal bool Flag01;
+            internal bool Flag02;
+            internal bool Flag03;
+            internal bool Flag04;
+            internal bool Flag05;
+            internal string Text02;
+            internal string Text03;
+            internal bool Flag06;
+            internal bool Flag07;
+            internal bool Flag08;
+            internal bool Flag09;
+            internal bool Flag10;
+            internal bool Flag11;
+            internal bool Flag12;
+            internal bool Flag13;
+            internal bool Flag14;
+            internal string Text04;
+            internal bool Flag15;
+            internal bool Flag16;
+            internal bool Flag17;
+            internal string Text05;
+            internal bool Flag18;
+            /// <summary>
+            /// Number fields are int and start at 0; Date01 starts at DateTime.MinValue like the
+            /// LicenseInfo dates.
+            /// </summary>
+            internal int Number01;
+            internal string Text06;
+            internal int Number02;
+            internal int Number03;
+            internal bool Flag19;
+            internal bool Flag20;
+            internal int Number04;
+            internal bool Flag21;
+            internal System.DateTime Date01;
+            internal bool Flag22;
+            internal int Number05;
+            internal bool Flag23;
+            internal int Number06;
+            internal bool Flag24;
+            internal int Number07;
+            internal bool Flag25;
+            internal int Number08;
+            internal bool Flag26;
+            internal bool Flag27;
+            internal bool Flag28;
+            internal bool Flag29;
+            internal bool Flag30;
+            internal bool Flag31;
+            internal bool Flag32;
+            internal bool Flag33;
+            internal bool Flag34;
+            internal bool Flag35;
+            internal bool Flag36;
+            internal bool Flag37;
+            internal bool Flag38;
+            internal bool Flag39;
+            internal bool Flag40;
+            internal bool Flag41;
+            internal bool Flag42;
+            internal string Text07;
+            internal string Text08;
+            internal string Text09;
+            internal string Text10;
+            internal string Text11;
+            internal string Text12;
+            internal string Text13;
+            internal string Text14;
+            internal string Text15;
+            internal string Text16;
+            internal string Text17;
+            internal bool Flag43;
+            internal int Number09;
+            internal string Text18;
+            internal string Text19;
+            /// <summary>
+            /// A Hashtable indexer returns null for a missing name instead of throwing, so the
+            /// typed getters below meet null for any name the license does not carry.
+            /// </summary>
+            internal System.Collections.Hashtable Values;
+            /// <summary>
+            /// Static, so one RsaKey serves every LicenseData and replacing it affects all of them
+            /// at once.
+            /// </summary>
+            internal static ActivationLicenseProvider.RsaKey SigningKey;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public LicenseData()
+            {
+            }
+
+            /// <summary>
+            /// Fills this instance from the license bytes and reports success as bool instead of
+            /// throwing.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal bool Load(byte[] data)
+            {
+                return true;
+            }
+
+            /// <summary>
+            /// position is passed by ref and moves past each block it reads, so successive calls
+            /// walk the byte array from front to back in order.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private static byte[] ReadBlock(ref int position, byte[] data)
+            {
+                return null;
+            }
+
+            /// <summary>
+            /// Static, so the bytes can be checked before any LicenseData object is created; Verify
+            /// is the instance counterpart.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static bool IsValidData(byte[] data)
+            {
+                return true;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal bool Verify(byte[] data)
+            {
+                return true;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal bool GetBool(string name)
+            {
+                return true;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal int GetInt(string name)
+            {
+                return 0;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal string GetString(string name)
+            {
+                return null;
+            }
+
+            /// <summary>
+            /// Runs the same two calls that begin the other static constructors before any static
+            /// member of LicenseData is used.
+            /// </summary>
+            static LicenseData()
+            {
+                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static bool IsPrimaryGuardActive()
+            {
+                return true;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static bool IsSecondaryGuardActive()
+            {
+                return true;
+            }
+        }
+    }
+}

@@ -1,0 +1,182 @@
+using System.Runtime.CompilerServices;
+
+namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
+{
+    internal partial class ActivationLicenseProvider
+    {
+        [System.Diagnostics.DebuggerStepThrough]
+        [System.ComponentModel.DesignerCategory("code")]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
+        [System.Web.Services.WebServiceBindingAttribute(Name = "ActivationServiceSoap", Namespace = "http://tempuri.org/")]
+        internal class ActivationServiceProxy : System.Web.Services.Protocols.SoapHttpClientProtocol
+        {
+            private System.Threading.SendOrPostCallback activateOperationCompleted;
+
+            private ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG activateCompleted;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public ActivationServiceProxy(string url) : base()
+            {
+            }
+
+            public event ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG ActivateCompleted
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                add
+                {
+                }
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                remove
+                {
+                }
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            [System.Web.Services.Protocols.SoapDocumentMethodAttribute("http://tempuri.org/Activate", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+            [return: System.Xml.Serialization.XmlElementAttribute(DataType = "base64Binary")]
+            public byte[] Activate([System.Xml.Serialization.XmlElementAttribute(DataType = "base64Binary")] byte[] license)
+            {
+                return null; }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public System.IAsyncResult BeginActivate(byte[] license, System.AsyncCallback callback, object asyncState)
+            {
+                return null; 
+            }
+            
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public byte[] EndActivate(System.IAsyncResult asyncResult)
+            {
+                 return null; 
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ActivateAsync(byte[] license)
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void ActivateAsync(byte[] license, object userState)
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private void OnActivateOperationCompleted(object arg)
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void CancelActivation(object userState)
+            {
+            }
+
+            static ActivationServiceProxy() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+        } 
+
+        [System.CodeDom.Compiler.GeneratedCode("wsdl", "2.0.50727.42")]
+        [System.ComponentModel.DesignerCategory("code")]
+        [System.Diagnostics.DebuggerStepThrough]
+        internal class ActivateCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+            private object[] results;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            [System.Runtime.CompilerServices.SpecialName]
+            public byte[] GetResult()
+            {
+                return null;
+            }
+
+            static ActivateCompletedEventArgs() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+        }
+
+        private class TimerCheck {
+            internal static System.Threading.Timer CheckTimer;
+            private static bool isRunning;
+            private static object syncRoot;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static void OnTick(object state)
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public static void Start()
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public TimerCheck()
+            {
+            }
+
+            static TimerCheck()
+            {
+                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                isRunning = false;
+                syncRoot = new object();
+            }
+        }
+
+        internal class SessionMonitor
+        {
+            internal static ActivationLicenseProvider.SessionMonitor Current;
+            internal System.Threading.Timer timer; 
+            private ulong ticks; 
+            private byte[] key; 
+            private int port; 
+            private string sessionId; 
+            private System.DateTime startTime; 
+            private System.Guid clientId; 
+            private int interval; 
+            private ActivationLicenseProvider.LicenseData license;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static void Run(ActivationLicenseProvider.LicenseData license)
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public SessionMonitor(ulong ticks, byte[] key, System.Guid clientId, int port, string sessionId, int interval, ActivationLicenseProvider.LicenseData license)
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void Stop()
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal void Start()
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal void OnTimer(object state)
+            {
+            }
+
+            static SessionMonitor()
+            {
+                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+            }
+        }
+
+        [System.ComponentModel.LicenseProviderAttribute(typeof(ActivationLicenseProvider))]
+        private class LicensedComponent
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            private void Validate()
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public LicensedComponent()
+            { 
+            }
+
+            static LicensedComponent() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+        }
+    }
+}

@@ -1,0 +1,133 @@
+/*
+ * Declares the counter shared by the timed checks and three further timer-driven checkers.
+ * CheckCounter holds a running Count and its Limit; AssemblyCheck, InstanceCheck, ExpirationCheck
+ * and IntegrityCheck each keep one. IdleCheck owns a single static System.Threading.Timer whose
+ * callback is an instance method. ExpirationCheck and IntegrityCheck have the same shape as
+ * InstanceCheck: a static Current, a Timer, the LicenseData and LicenseInfo, an isStopped flag, a
+ * type and signature key and data bytes.
+ */
+using System.Runtime.CompilerServices;
+
+namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
+{
+    internal partial class ActivationLicenseProvider
+    {
+        internal class CheckCounter
+        {
+            /// <summary>
+            /// Both fields start at 0 and are public to the nested checkers, so each checker
+            /// updates its own counter directly.
+            /// </summary>
+            internal int Count;
+            internal int Limit;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public CheckCounter()
+            {
+            }
+
+            static CheckCounter() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+        }
+
+        private class IdleCheck
+        {
+            /// <summary>
+            /// The Timer is static while OnTimer is an instance method, so the callback it runs is
+            /// bound to whichever IdleCheck object created it.
+            /// </summary>
+            internal static System.Threading.Timer Timer;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public IdleCheck()
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal void OnTimer(object state)
+            {
+            }
+
+            static IdleCheck() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+        }
+
+        internal class ExpirationCheck
+        {
+            /// <summary>
+            /// Static, so the checker stays reachable, and with it its Timer, after the code that
+            /// created it returns.
+            /// </summary>
+            internal static ActivationLicenseProvider.ExpirationCheck Current;
+            internal System.Threading.Timer Timer;
+            private ActivationLicenseProvider.LicenseData license;
+            internal ActivationLicenseProvider.LicenseInfo LicenseInfo;
+            internal ActivationLicenseProvider.CheckCounter Counter;
+            private bool isStopped;
+            private System.Type instanceType;
+            private byte[] signatureKey;
+            private byte[] signatureData;
+
+            /// <summary>
+            /// Takes the same five arguments as the InstanceCheck and IntegrityCheck constructors,
+            /// so all three can be built from one set of values.
+            /// </summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public ExpirationCheck(ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseInfo licenseInfo, System.Type instanceType, byte[] sKey, byte[] sData)
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void Stop()
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal void OnTimer(object state)
+            {
+            }
+
+            static ExpirationCheck()
+            {
+                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+            }
+        }
+
+        internal class IntegrityCheck
+        {
+            /// <summary>
+            /// Like the other checkers, one static Current at a time, keeping its Timer alive
+            /// through this reference.
+            /// </summary>
+            internal static ActivationLicenseProvider.IntegrityCheck Current;
+            internal System.Threading.Timer Timer;
+            private ActivationLicenseProvider.LicenseData license; 
+            internal ActivationLicenseProvider.LicenseInfo LicenseInfo; 
+            internal ActivationLicenseProvider.CheckCounter Counter;
+            private bool isStopped;
+            private System.Type instanceType;
+            private byte[] signatureKey;
+            private byte[] signatureData;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public void Stop()
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public IntegrityCheck(ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseInfo licenseInfo, System.Type instanceType, byte[] sKey, byte[] sData)
+            {
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal void OnTimer(object state)
+            {
+            }
+
+            static IntegrityCheck()
+            {
+                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+            }
+        }
+    }
+}

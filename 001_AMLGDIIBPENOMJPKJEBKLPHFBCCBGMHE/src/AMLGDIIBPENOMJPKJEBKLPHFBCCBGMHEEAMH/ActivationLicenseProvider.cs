@@ -1,0 +1,974 @@
+using System.Runtime.CompilerServices;
+
+namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
+{
+    [System.ComponentModel.DesignTimeVisible(false)]
+    internal partial class ActivationLicenseProvider : System.ComponentModel.LicenseProvider
+    {
+        private const int DefaultSeed = 1718264361;
+        /// <summary>
+        /// Equals 1/2^31 (1/2147483648), so any value from 0 to int.MaxValue times this scale falls
+        /// in [0, 1); for example 1073741824 times the scale is exactly 0.5, and int.MaxValue gives
+        /// a value just below 1.
+        /// </summary>
+        private const double IntToDoubleScale = 4.656612873077393e-10;
+        /// <summary>
+        /// Equals 1/2^32, the same mapping over the whole uint range: 2147483648u times this scale
+        /// is 0.5 and uint.MaxValue gives a value just below 1, so no uint ever maps to 1.0.
+        /// </summary>
+        private const double UIntToDoubleScale = 2.3283064365386963e-10;
+        /// <summary>
+        /// Fixed starting values for three of the four generator state words (randomY, randomZ,
+        /// randomW); only randomX has no constant of its own here.
+        /// </summary>
+        private const uint SeedY = 842502087u;
+        private const uint SeedZ = 3579807591u;
+        private const uint SeedW = 273326509u;
+        /// <summary>
+        /// Bit30 is 2^30 and Bit31 is 2^31, the top bit of a uint; a value ANDed with Bit31 is
+        /// nonzero only when that top bit is set, e.g. 3000000000u &amp; Bit31 is nonzero while
+        /// 2000000000u &amp; Bit31 is zero.
+        /// </summary>
+        private const uint Bit30 = 1073741824u;
+        private const uint Bit31 = 2147483648u;
+        /// <summary>
+        /// Check modes and stage numbers are plain uint codes; the two modes differ (1 and 2) and
+        /// the four stages run 1 to 4, so any code that compares or stores them must keep these
+        /// exact values.
+        /// </summary>
+        private const uint CheckModeLocal = 1u;
+        private const uint CheckModeNetwork = 2u;
+        private const uint StageOne = 1u;
+        private const uint StageTwo = 2u;
+        private const uint StageThree = 3u;
+        private const uint StageFour = 4u;
+
+        /// <summary>
+        /// Lock objects shared by every instance and by the nested checker classes, which is why
+        /// they are internal; code that ever needs both must always take them in the same order, or
+        /// two threads can block each other.
+        /// </summary>
+        internal static object SyncRoot = new object();
+        internal static object SecondarySyncRoot = new object();
+        /// <summary>
+        /// SortedList keeps its keys in order and Add throws ArgumentException for a key already
+        /// present, so code that may revisit a key has to use the indexer or test ContainsKey
+        /// first.
+        /// </summary>
+        private static System.Collections.SortedList primaryCache = new System.Collections.SortedList();
+        private static System.Collections.SortedList secondaryCache = new System.Collections.SortedList();
+        /// <summary>
+        /// Static rather than per instance, so a second provider instance sees that setup or a
+        /// check is already in progress.
+        /// </summary>
+        private static bool isInitialized = false;
+        private static bool isChecking = false;
+        /// <summary>
+        /// Starts as an empty array rather than null, so Length tests work before any data is
+        /// assigned.
+        /// </summary>
+        internal static byte[] EmbeddedData = new byte[0];
+        /// <summary>
+        /// Per-instance generator state: each ActivationLicenseProvider object has its own four
+        /// words, so two instances do not share one sequence.
+        /// </summary>
+        private uint randomX;
+        private uint randomY;
+        private uint randomZ;
+        private uint randomW;
+        private uint bitBuffer;
+        private uint bitMask;
+        /// <summary>
+        /// Sized 32 and 16 bytes, which match a 256-bit key and a 128-bit block IV; any key or IV
+        /// assigned later must keep these lengths for a cipher that expects them.
+        /// </summary>
+        internal static byte[] EncryptionKey = new byte[32];
+        internal static byte[] EncryptionVector = new byte[16];
+        internal static string ServiceAddress = "";
+        internal static string SecondaryAddress = "";
+        /// <summary>
+        /// System.Timers.Timer raises Elapsed on a thread-pool thread, so OnCheckTimerElapsed can
+        /// run at the same time as UI code and the static fields it reads are shared with that
+        /// code.
+        /// </summary>
+        private static System.Timers.Timer checkTimer;
+        private static System.DateTime lastCheckTime;
+        private static byte[] cachedResponse = new byte[0];
+        /// <summary>
+        /// Status flags that match the six ref parameters of EvaluateState (activated, demo,
+        /// blocked, expired, valid, trial); stateLock is the lock object declared alongside them.
+        /// </summary>
+        private static bool isLicenseValid = false;
+        private static string licenseMessage = string.Empty;
+        private static string hardwareId = string.Empty;
+        private static string machineName = string.Empty;
+        private static string userName = string.Empty;
+        private static bool isTrial = false;
+        private static bool isExpired = false;
+        private static object stateLock = new object();
+        private static bool isDemo = false;
+        private static bool isBlocked = false;
+        /// <summary>
+        /// Filled from DriveInfo objects; DriveInfo members such as VolumeLabel or TotalSize throw
+        /// IOException when IsReady is false, which is why IsDriveReady exists beside the list.
+        /// </summary>
+        private static System.Collections.Generic.List<System.IO.DriveInfo> removableDrives = new System.Collections.Generic.List<System.IO.DriveInfo>();
+        /// <summary>
+        /// IsActivated starts false and ActivationState starts at -1, not 0, until something
+        /// assigns them.
+        /// </summary>
+        internal static bool IsActivated = false;
+        internal static int ActivationState = -1;
+        /// <summary>
+        /// Stays null until a license has been loaded, so readers must test for null before using
+        /// it.
+        /// </summary>
+        internal static ActivationLicenseProvider.LicenseData CurrentLicense = null;
+        private static string cachedKey = null;
+        internal static string LicenseFilePath = "";
+        internal static string LicenseKeyText = "";
+        /// <summary>
+        /// Each identifier has its own Loaded flag instead of testing for an empty string, so an
+        /// identifier that really comes back empty still counts as read and its query need not be
+        /// run again.
+        /// </summary>
+        private static string processorId = "";
+        private static bool processorIdLoaded = false;
+        private static string biosId = "";
+        private static bool biosIdLoaded = false;
+        private static string boardId = "";
+        private static bool boardIdLoaded = false;
+        private static string diskId = "";
+        private static bool diskIdLoaded = false;
+        /// <summary>
+        /// Per-drive caches; a Hashtable lookup of a missing key returns null rather than throwing,
+        /// so a null result means that drive has not been read yet.
+        /// </summary>
+        private static System.Collections.Hashtable diskIdCache = new System.Collections.Hashtable();
+        private static string macAddress = "";
+        private static bool macAddressLoaded = false;
+        private static string videoId = "";
+        private static bool videoIdLoaded = false;
+        private static string windowsId = "";
+        private static bool windowsIdLoaded = false;
+        private static System.Collections.Hashtable volumeIdCache = new System.Collections.Hashtable();
+        private static string computerId = "";
+        private static bool computerIdLoaded = false;
+        /// <summary>
+        /// The combined fingerprint is cached the same way as the single identifiers, with its own
+        /// Loaded flag.
+        /// </summary>
+        private static string fingerprint = "";
+        private static bool fingerprintLoaded = false;
+
+        /// <summary>
+        /// Passing false for enable stops mouse and keyboard input reaching that window and its
+        /// children until it is called again with true.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "EnableWindow")]
+        internal static extern bool EnableWindow(System.IntPtr windowHandle, bool enable);
+
+        /// <summary>
+        /// With IntPtr.Zero as module it writes the path of the current process's executable into
+        /// fileName; size must not exceed the StringBuilder capacity, and the return value is the
+        /// number of characters copied, 0 on failure.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetModuleFileName", SetLastError = true)]
+        public static extern uint GetModuleFileName([System.Runtime.InteropServices.In] System.IntPtr module, [System.Runtime.InteropServices.Out] System.Text.StringBuilder fileName, [System.Runtime.InteropServices.In] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U4)] int size);
+
+        /// <summary>
+        /// Ends the process at once with exitCode; no finally blocks, finalizers or ApplicationExit
+        /// handlers run after it.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "TerminateProcess", CharSet = System.Runtime.InteropServices.CharSet.Auto, SetLastError = true)]
+        internal static extern bool TerminateProcess(System.IntPtr process, int exitCode);
+
+        /// <summary>
+        /// Returns a pseudo-handle for the calling process that is valid only inside this process
+        /// and needs no CloseHandle.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetCurrentProcess", CharSet = System.Runtime.InteropServices.CharSet.Ansi, SetLastError = true)]
+        internal static extern System.IntPtr GetCurrentProcess();
+
+        /// <summary>
+        /// These kernel32 imports carry file handles as uint; CreateFile reports failure with
+        /// INVALID_HANDLE_VALUE, which arrives here as 0xFFFFFFFF, so callers must test for that
+        /// before reading or writing.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("kernel32", EntryPoint = "GetFileSize", SetLastError = true)]
+        private static extern uint GetFileSize(uint file, System.IntPtr fileSizeHigh);
+
+        /// <summary>
+        /// Returns nonzero on success and stores the count actually read in bytesRead, which can be
+        /// less than bytesToRead at end of file.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("kernel32", EntryPoint = "ReadFile", SetLastError = true)]
+        private static extern uint ReadFile(uint file, byte[] buffer, uint bytesToRead, ref uint bytesRead, System.IntPtr overlapped);
+
+        [System.Runtime.InteropServices.DllImport("kernel32", EntryPoint = "CreateFile", SetLastError = true)]
+        private static extern uint CreateFile(string fileName, uint desiredAccess, uint shareMode, System.IntPtr securityAttributes, uint creationDisposition, uint flagsAndAttributes, System.IntPtr templateFile);
+
+        /// <summary>
+        /// A second import of the same CreateFile entry point that returns the handle as IntPtr
+        /// instead of uint, for callers that work with pointer-sized handles.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "CreateFile")]
+        private static extern System.IntPtr CreateFileHandle(string fileName, uint desiredAccess, int shareMode, System.IntPtr securityAttributes, int creationDisposition, int flagsAndAttributes, System.IntPtr templateFile);
+
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "WriteFile", SetLastError = true)]
+        private static extern bool WriteFile(uint file, byte[] buffer, uint bytesToWrite, ref uint bytesWritten, System.IntPtr overlapped);
+
+        /// <summary>
+        /// Every handle obtained from the uint CreateFile import must be passed here once it is no
+        /// longer needed, or it stays open until the process ends.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "CloseHandle", SetLastError = true)]
+        private static extern bool CloseHandle(uint handle);
+
+        /// <summary>
+        /// The usual pattern calls it twice: first with a too-small buffer, which returns
+        /// ERROR_BUFFER_OVERFLOW (111) and writes the needed size into bufferLength, then with a
+        /// buffer of that size, which it fills with a linked list of AdapterInfo records.
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("iphlpapi.dll", EntryPoint = "GetAdaptersInfo", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
+        internal static extern int GetAdaptersInfo(System.IntPtr adapterInfo, ref long bufferLength);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static int GetTickSeed()
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// BackgroundWorker handlers: DoWork runs on a pool thread, while RunWorkerCompleted is
+        /// raised on the thread that started the worker when that thread has a WinForms
+        /// synchronization context, so only the completed handler may touch controls.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnWorkerDoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Called by LicenseManager.Validate and LicenseManager.IsValid for types marked with
+        /// LicenseProviderAttribute; a null result means no license, which Validate turns into a
+        /// LicenseException and IsValid into false.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override System.ComponentModel.License GetLicense(System.ComponentModel.LicenseContext context, System.Type type, object instance, bool allowExceptions)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void Initialize()
+        {
+        }
+
+        /// <summary>
+        /// Paired helpers: text produced by EncodeValue is read back with DecodeValue, and text
+        /// produced by EncryptString with DecryptString, so stored values must be read with the
+        /// partner of the method that wrote them.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string EncodeValue(string value)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string DecodeValue(string value)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string EncryptString(string value)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string DecryptString(string value)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// LicenseContext tells design time from run time through its UsageMode, which lets one
+        /// type yield different keys in the designer and in the running program.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetContextKey(System.ComponentModel.LicenseContext context)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Reseed and the Next methods are instance members working on randomX to randomW, so they
+        /// affect only this provider object's sequence.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void Reseed(int seed)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal int NextInt()
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// Modelled on System.Random's signatures: NextIntBelow takes an exclusive upper bound,
+        /// NextIntInRange a lower and upper bound, and NextDouble uses the scale constants above to
+        /// map integers into [0, 1).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal int NextIntBelow(int maxValue)
+        {
+            return 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal int NextIntInRange(int minValue, int maxValue)
+        {
+            return 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private int NextIntInRangeUnchecked(int minValue, int maxValue)
+        {
+            return 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal double NextDouble()
+        {
+            return 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void NextBytes(byte[] buffer)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal uint NextUInt()
+        {
+            return 0u;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal int NextPositiveInt()
+        {
+            return 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal bool NextBool()
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ResetState()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void OnCheckTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Compares count bytes of first starting at firstOffset with count bytes of second
+        /// starting at secondOffset; both ranges must lie inside their arrays.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool CompareBytes(byte[] first, byte[] second, int firstOffset, int secondOffset, int count)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Both take a LicenseData, so the same helper pair serves CurrentLicense and any other
+        /// loaded license.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ApplyLicense(ActivationLicenseProvider.LicenseData license)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ClearLicense(ActivationLicenseProvider.LicenseData license)
+        {
+        }
+
+        /// <summary>
+        /// result is passed by ref so the caller's variable receives whatever this method assigns;
+        /// previousLicense lets the new license be judged against the one already in effect.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool ValidateOnline(byte[] request, byte[] key, byte[] signature, ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseData previousLicense, ref IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ result, bool silent)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Has the EventHandler shape used by Application.ApplicationExit; it does not run when the
+        /// process is ended through TerminateProcess.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void OnApplicationExit(object sender, System.EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// The out parameter has to be assigned on every path, which is why message is set first;
+        /// securityMode and credential are WCF settings for the channel to the server.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool ValidateOnServer(byte[] request, byte[] key, ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseData previousLicense, ref IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ result, bool isService, bool silent, out string message, System.ServiceModel.SecurityMode securityMode, System.Net.NetworkCredential credential)
+        {
+            message = null;
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void OnBackgroundCheck(object sender, System.ComponentModel.DoWorkEventArgs e)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void SetCheckEnabled(bool enabled)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void StopChecks()
+        {
+        }
+
+        /// <summary>
+        /// Six ref flags let one call update every status value in the caller at once; the int
+        /// state is the input they are derived from.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool EvaluateState(int state, ActivationLicenseProvider.LicenseData license, ref bool activated, ref bool demo, ref bool blocked, ref bool expired, ref bool valid, ref bool trial)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// LicenseInfo is a class, yet it is passed by ref, so these setters may replace the
+        /// caller's reference itself and not only change its fields.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void SetBoolValue(ref ActivationLicenseProvider.LicenseInfo info, string name, bool value)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void SetStringValue(ref ActivationLicenseProvider.LicenseInfo info, string name, string value)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void SetTypeValue(ref ActivationLicenseProvider.LicenseInfo info, System.Type type, string value)
+        {
+        }
+
+        /// <summary>
+        /// Each DriveInfo must be checked with IsDriveReady before its size or label is read, since
+        /// an empty card reader or unmounted drive throws IOException on those members.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static System.Collections.Generic.List<System.IO.DriveInfo> GetRemovableDrives()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Takes object rather than DriveInfo, so it can be handed items from untyped collections
+        /// such as WMI results.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsUsbDrive(object drive)
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsDriveReady(System.IO.DriveInfo drive)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// The index argument lets one file name hold several entries; ReadLicenseFile fills the
+        /// caller's LicenseInfo through ref, and WriteLicenseFile stores one named value at the
+        /// given index.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ReadLicenseFile(string path, string name, int index, ref ActivationLicenseProvider.LicenseInfo info)
+        {
+        }
+
+        /// <summary>
+        /// Same ref pattern as the Set helpers; UpdateTypeValue adds a bool flag that SetTypeValue
+        /// does not take.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void UpdateBoolValue(ref ActivationLicenseProvider.LicenseInfo info, string name, bool value)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void UpdateStringValue(ref ActivationLicenseProvider.LicenseInfo info, string name, string value)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void UpdateTypeValue(ref ActivationLicenseProvider.LicenseInfo info, System.Type type, bool flag, string value)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void WriteLicenseFile(string path, string name, string value, int index)
+        {
+        }
+
+        /// <summary>
+        /// Three license sources are accepted side by side (key text, file path, raw bytes);
+        /// isService, showMessages and silent decide whether the process may show UI while
+        /// checking.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal System.ComponentModel.License CreateLicense(System.ComponentModel.LicenseContext context, System.Type type, object instance, bool allowExceptions, bool checkTrial, bool checkNetwork, bool checkHardware, string licenseKey, string licensePath, byte[] licenseBytes, bool isService, bool showMessages, bool silent)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Assembly.GetManifestResourceStream returns null for a missing resource name, so a type
+        /// without an embedded key gives no stream rather than an exception.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string GetLicenseKeyFromResources(System.Reflection.Assembly assembly, System.Type type)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void ShowMessage(string message)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void ShowError(string message)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetProductName()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetHardwareValue(string name)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Each bool decides whether one hardware component goes into the result, so identifiers
+        /// built with different flag sets are not comparable; BuildShortMachineId and
+        /// BuildMachineIdWithPrefix take no useWindows flag.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string BuildMachineId(bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo, bool useWindows)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetMachineId()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetLegacyMachineId()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string BuildShortMachineId(bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string BuildExtendedMachineId(bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo, bool useWindows)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string BuildMachineIdWithPrefix(string prefix, bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string BuildMachineIdHash(bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo, bool useWindows)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string HashValue(string value)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// includeVirtual decides whether virtual adapters count, which changes the identifier on
+        /// machines that have them.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetNetworkId(bool includeVirtual)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetMacAddress()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Returns the serial as uint; GetDiskSerial below has the same parameter list but is
+        /// private.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static uint GetVolumeSerial(string drive, string name, string value)
+        {
+            return 0u;
+        }
+
+        /// <summary>
+        /// WMI classes and properties are named by string; ManagementBaseObject's indexer throws
+        /// ManagementException for a property the class does not have, and
+        /// ManagementObjectCollection is IDisposable, so results from ExecuteWmiQuery should be
+        /// disposed after GetPropertyValue reads them.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetWmiValue(string className, string propertyName)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Builds the nested RsaKey from XML and a size in bits; VerifySignature then checks
+        /// signature bytes against data with that key.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static ActivationLicenseProvider.RsaKey CreateRsa(string keyXml, int keySize)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool VerifySignature(ActivationLicenseProvider.RsaKey key, byte[] data, byte[] signature)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// WriteFileBytes is public while its partner ReadFileBytes is internal; both move whole
+        /// byte arrays to and from a path.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static byte[] ReadFileBytes(string path)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void WriteFileBytes(string path, byte[] data)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string CombinePath(string directory, string fileName)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static uint GetDiskSerial(string drive, string name, string value)
+        {
+            return 0u;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetProcessorId()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetBiosId()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetBaseBoardId()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Called on identifier strings before they are used in a machine id.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsValidId(string value)
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetDiskId()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string QueryWmi(string className, string propertyName)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetPropertyValue(System.Management.ManagementObjectCollection objects, string propertyName)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static System.Management.ManagementObjectCollection ExecuteWmiQuery(string query)
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetVideoControllerId()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetWindowsId()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetComputerId()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Tests one identifier value against virtual-machine markers.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsVirtualMachineValue(string value)
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetFingerprint()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Static helpers for the current user's SID and the system drive letter, available to the
+        /// identifier builders.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string GetUserSid()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static string GetSystemDrive()
+        {
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ActivationLicenseProvider()
+        {
+        }
+
+        /// <summary>
+        /// Parameterless bool checks kept separate from the license state fields; the nested
+        /// LicenseData has its own pair of checks with the first two names.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsPrimaryGuardActive()
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsSecondaryGuardActive()
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsGuardOneActive()
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsGuardTwoActive()
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsGuardThreeActive()
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static bool IsGuardFourActive()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Forty name strings filled once by the static constructor; the CLR runs a static
+        /// constructor exactly once, before the first access to any field, so every reader sees all
+        /// forty set.
+        /// </summary>
+        internal class SettingNames
+        {
+            internal static string Name01;
+            internal static string Name02;
+            internal static string Name03;
+            internal static string Name04;
+            internal static string Name05;
+            internal static string Name06;
+            internal static string Name07;
+            internal static string Name08;
+            internal static string Name09;
+            internal static string Name10;
+            internal static string Name11;
+            internal static string Name12;
+            internal static string Name13;
+            internal static string Name14;
+            internal static string Name15;
+            internal static string Name16;
+            internal static string Name17;
+            internal static string Name18;
+            internal static string Name19;
+            internal static string Name20;
+            internal static string Name21;
+            internal static string Name22;
+            internal static string Name23;
+            internal static string Name24;
+            internal static string Name25;
+            internal static string Name26;
+            internal static string Name27;
+            internal static string Name28;
+            internal static string Name29;
+            internal static string Name30;
+            internal static string Name31;
+            internal static string Name32;
+            internal static string Name33;
+            internal static string Name34;
+            internal static string Name35;
+            internal static string Name36;
+            internal static string Name37;
+            internal static string Name38;
+            internal static string Name39;
+            internal static string Name40;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public SettingNames()
+            {
+            }
+
+            static SettingNames()
+            {
+                // These two calls open this static constructor, as they open most static
+                // constructors in this class, so they finish before any NameNN is assigned or
+                // read.
+                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                // Each name is looked up by a numeric id; the ids must stay exactly as written,
+                // since changing one yields a different string.
+                Name01 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52052);
+                Name02 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52056);
+                Name03 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52060);
+                Name04 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52064);
+                Name05 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52068);
+                Name06 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52072);
+                Name07 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52076);
+                Name08 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52080);
+                Name09 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52084);
+                Name10 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52088);
+                Name11 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52092);
+                Name12 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52096);
+                Name13 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52100);
+                Name14 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52104);
+                Name15 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52108);
+                Name16 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52112);
+                Name17 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52116);
+                Name18 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52120);
+                Name19 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52124);
+                Name20 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52128);
+                Name21 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52132);
+                Name22 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52136);
+                Name23 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52140);
+                Name24 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52144);
+                Name25 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52148);
+                Name26 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52152);
+                Name27 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9624);
+                Name28 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52156);
+                Name29 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(15912);
+                Name30 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(43668);
+                Name31 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52160);
+                Name32 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9076);
+                Name33 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52164);
+                Name34 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52168);
+                Name35 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(30276);
+                Name36 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9048);
+                Name37 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9056);
+                Name38 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(34124);
+                Name39 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52172);
+                Name40 = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(2276);
+            }
+        }
+    }
+}
