@@ -38,7 +38,7 @@ namespace LicenseChecks
                     }
                 }
 
-                SymmetricAlgorithm symmetricAlgorithm = FYOAw6Jww();
+                SymmetricAlgorithm symmetricAlgorithm = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN();
                 symmetricAlgorithm.Mode = CipherMode.CBC;
                 ICryptoTransform transform = symmetricAlgorithm.CreateDecryptor(key, iv);
                 MemoryStream memoryStream = new MemoryStream();
@@ -55,8 +55,8 @@ namespace LicenseChecks
 
             if (TUn1PbMML.Length == 0)
             {
-                object tokenValue = wjd43dCoH(typeof(LicenseVerifier).Assembly);
-                TUn1PbMML = MqH9qqpCA(tokenValue.ToString());
+                object tokenValue = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(typeof(LicenseVerifier).Assembly);
+                TUn1PbMML = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(tokenValue.ToString());
             }
 
             int index = 0;

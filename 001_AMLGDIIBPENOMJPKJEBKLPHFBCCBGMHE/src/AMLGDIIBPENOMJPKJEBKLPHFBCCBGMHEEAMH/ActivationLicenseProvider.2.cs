@@ -104,6 +104,14 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             static LicenseInfo() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
+        /// <summary>
+        /// The fields that the runtime reads: Text01 the licensee; Flag01 locks the licence to the
+        /// machine id in Text02; Flag02 makes it a trial of Number01 days; Flag03 makes it expire
+        /// at Date01; Flag04 asks for online activation and Flag05 for a network session, held
+        /// every Number02 seconds; Flag10 marks a demo and Flag11 a blocked licence; Flag06 to
+        /// Flag09 start AssemblyCheck, InstanceCheck, ExpirationCheck and IntegrityCheck, which
+        /// run every Number04 seconds and give up after Number05 failures in a row.
+        /// </summary>
         internal class LicenseData
         {
             internal string Text01;

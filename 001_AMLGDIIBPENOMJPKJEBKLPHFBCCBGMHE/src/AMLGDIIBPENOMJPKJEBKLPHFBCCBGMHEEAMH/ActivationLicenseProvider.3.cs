@@ -4,6 +4,8 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
 {
     internal partial class ActivationLicenseProvider
     {
+        internal delegate void HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG(object sender, ActivationLicenseProvider.ActivateCompletedEventArgs e);
+
         [System.Diagnostics.DebuggerStepThrough]
         [System.ComponentModel.DesignerCategory("code")]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "2.0.50727.42")]
@@ -79,11 +81,17 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         internal class ActivateCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
             private object[] results;
 
+            internal ActivateCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : base(exception, cancelled, userState)
+            {
+                this.results = results;
+            }
+
             [MethodImpl(MethodImplOptions.NoInlining)]
             [System.Runtime.CompilerServices.SpecialName]
             public byte[] GetResult()
             {
-                return null;
+                RaiseExceptionIfNecessary();
+                return (byte[])results[0];
             }
 
             static ActivateCompletedEventArgs() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();

@@ -29,7 +29,7 @@ namespace DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC
         /// Reads the whole file into a buffer the size of the file. The read-only open with
         /// FileShare.Read lets other readers keep the file open at the same time.
         /// </summary>
-        static byte[] GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(string filePath)
+        internal static byte[] GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(string filePath)
         {
             using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {

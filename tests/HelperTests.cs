@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using System.Reflection;
+using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
+using DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC;
+using LicenseChecks;
+using NBAHHBGAGMMLLPBANOCBMBGLLJGDDDDCLCEI;
+using Xunit;
+
+public class HelperTests
+{
+    [Fact]
+    public void EmbeddedLicenseFlagIsRefusedWithoutItsResource()
+    {
+        bool accepted;
+        try { accepted = LicenseVerifier.VerifyEmbeddedLicense(0); }
+        catch (ArgumentNullException) { accepted = false; }
+        Assert.False(accepted);
+    }
+
+    [Fact]
+    public void TokenResolversGiveBackTheHandlesOfThisAssembly()
+    {
+        Type type = typeof(ActivationLicenseProvider);
+        FieldInfo field = type.GetField("SyncRoot", BindingFlags.NonPublic | BindingFlags.Static);
+        Assert.Equal(type.TypeHandle, NHKCDNOOMNHKIIJIAFANGBAIFOJOKHFMBCEO.e53w34m968awCm9P85taUZe(type.MetadataToken));
+        Assert.Equal(field.FieldHandle, NHKCDNOOMNHKIIJIAFANGBAIFOJOKHFMBCEO.q3oMVe54wE47w4v68C7s2I(field.MetadataToken));
+    }
+
+    [Fact]
+    public void AssemblyPathAndBytesAreThoseOfThisAssembly()
+    {
+        Assembly assembly = typeof(ActivationLicenseProvider).Assembly;
+        string path = (string)FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(assembly);
+        Assert.Equal(Path.GetFullPath(assembly.Location), Path.GetFullPath(path));
+        Assert.Equal(File.ReadAllBytes(path), FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(path));
+    }
+}
