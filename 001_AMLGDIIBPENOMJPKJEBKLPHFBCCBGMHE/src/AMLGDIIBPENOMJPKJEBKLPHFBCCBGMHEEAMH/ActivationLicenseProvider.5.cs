@@ -140,42 +140,81 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             private static void ResetLicense(ActivationLicenseProvider.LicenseData license)
             {
+                ActivationLicenseProvider.ClearLicense(license);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void StopAll()
             {
+                lock (sessions)
+                {
+                    foreach (ActivationLicenseProvider.NetworkSessionMonitor monitor in sessions.Values)
+                        monitor.Stop();
+                }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void StopSession(string key)
             {
+                lock (sessions)
+                {
+                    ActivationLicenseProvider.NetworkSessionMonitor monitor;
+                    if (sessions.TryGetValue(key, out monitor))
+                    {
+                        sessions.Remove(key);
+                        monitor.Stop();
+                    }
+                }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static int GetSessionCount()
             {
-                return 0;
+                lock (sessions)
+                    return sessions.Count;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void StartAll()
             {
+                lock (sessions)
+                {
+                    foreach (ActivationLicenseProvider.NetworkSessionMonitor monitor in sessions.Values)
+                        monitor.Start();
+                }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void StartSession(string key)
             {
+                lock (sessions)
+                {
+                    ActivationLicenseProvider.NetworkSessionMonitor monitor;
+                    if (sessions.TryGetValue(key, out monitor))
+                        monitor.Start();
+                }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void ClearSessions()
             {
+                lock (sessions)
+                {
+                    StopAll();
+                    sessions.Clear();
+                }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void AddSession(string key, ActivationLicenseProvider.NetworkSessionMonitor monitor)
             {
+                lock (sessions)
+                {
+                    ActivationLicenseProvider.NetworkSessionMonitor old;
+                    if (sessions.TryGetValue(key, out old) && old != monitor)
+                        old.Stop();
+                    sessions[key] = monitor;
+                }
             }
 
             /// <summary>
@@ -186,21 +225,81 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public NetworkSessionMonitor(ulong ticks, byte[] key, System.Guid clientId, int port, string sessionId, int interval, ActivationLicenseProvider.LicenseData license, hKbV0NIkrxmjDtgaD7cJbeLP channel, System.ServiceModel.ChannelFactory<hKbV0NIkrxmjDtgaD7cJbeLP> factory)
             {
+                this.ticks = ticks;
+                this.key = key;
+                this.clientId = clientId;
+                this.port = port;
+                this.sessionId = sessionId;
+                this.interval = interval;
+                this.license = license;
+                this.channel = channel;
+                this.factory = factory;
+                this.startTime = System.DateTime.UtcNow;
+                if (factory != null)
+                {
+                    Binding = factory.Endpoint.Binding as System.ServiceModel.NetTcpBinding;
+                    Address = factory.Endpoint.Address.Uri.ToString();
+                    ServerName = factory.Endpoint.Address.Uri.Host;
+                    Credential = factory.Credentials.Windows.ClientCredential;
+                }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Stop()
             {
+                if (isClosed)
+                    return;
+                isClosed = true;
+                if (timer != null)
+                    timer.Dispose();
+                timer = null;
+                var communication = channel as System.ServiceModel.ICommunicationObject;
+                if (communication == null)
+                    return;
+                try
+                {
+                    if (communication.State == System.ServiceModel.CommunicationState.Opened)
+                    {
+                        channel.CloseSession(sessionId);
+                        communication.Close();
+                    }
+                }
+                catch (System.Exception e) when (e is System.ServiceModel.CommunicationException || e is System.TimeoutException)
+                {
+                    // A channel that cannot close cleanly is aborted below.
+                }
+                communication.Abort();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void Start()
             {
+                isClosed = false;
+                if (timer != null)
+                    timer.Dispose();
+                timer = new System.Threading.Timer(OnTimer, null, interval * 1000, interval * 1000);
             }
 
+            /// <summary>
+            /// Aborts the faulted channel, takes a new one from the factory and keeps the session
+            /// alive on it at once; OnTimer gets this monitor as its state, so a failure there ends
+            /// the session.
+            /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void Reconnect()
             {
+                var communication = channel as System.ServiceModel.ICommunicationObject;
+                if (communication != null)
+                    communication.Abort();
+                try
+                {
+                    channel = factory.CreateChannel();
+                }
+                catch (System.Exception e) when (e is System.ServiceModel.CommunicationException || e is System.TimeoutException || e is System.ObjectDisposedException || e is System.Net.Sockets.SocketException)
+                {
+                    // Mono's NetTcp connects here; the aborted channel then fails in OnTimer.
+                }
+                OnTimer(this);
             }
 
             /// <summary>
@@ -210,16 +309,49 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void OnSessionFault(object sender)
             {
+                var monitor = sender as ActivationLicenseProvider.NetworkSessionMonitor;
+                if (monitor != null)
+                    monitor.Reconnect();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static void OnSessionMessage(object sender, string message)
             {
+                ActivationLicenseProvider.ShowMessage(message);
             }
 
+            /// <summary>
+            /// Keeps the session alive. The timer passes a null state; Reconnect passes the monitor,
+            /// and then a failure is not retried. A refusal, or a failure after reconnecting, ends
+            /// the session (it is kept under its session id) and resets its licence. A tick that
+            /// comes while the last one still waits for the server is skipped.
+            /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void OnTimer(object state)
             {
+                if (isClosed || !System.Threading.Monitor.TryEnter(this))
+                    return;
+                try
+                {
+                    string message = channel.KeepAlive(sessionId);
+                    if (message != null)
+                        OnSessionMessage(this, message);
+                }
+                catch (System.Exception e) when (e is System.ServiceModel.CommunicationException || e is System.TimeoutException || e is System.ObjectDisposedException || e is System.IO.IOException || e is System.Net.Sockets.SocketException)
+                {
+                    if (!(e is System.ServiceModel.FaultException) && state == null)
+                    {
+                        OnSessionFault(this);
+                        return;
+                    }
+                    StopSession(sessionId);
+                    Stop();
+                    ResetLicense(license);
+                }
+                finally
+                {
+                    System.Threading.Monitor.Exit(this);
+                }
             }
 
             static NetworkSessionMonitor()

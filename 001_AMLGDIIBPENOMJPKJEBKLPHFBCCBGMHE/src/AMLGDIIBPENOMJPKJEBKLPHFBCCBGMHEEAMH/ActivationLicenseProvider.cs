@@ -437,7 +437,39 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         internal static bool ValidateOnServer(byte[] request, byte[] key, ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseData previousLicense, ref IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ result, bool isService, bool silent, out string message, System.ServiceModel.SecurityMode securityMode, System.Net.NetworkCredential credential)
         {
             message = null;
-            return true;
+            System.ServiceModel.ChannelFactory<hKbV0NIkrxmjDtgaD7cJbeLP> factory = null;
+            try
+            {
+                factory = new System.ServiceModel.ChannelFactory<hKbV0NIkrxmjDtgaD7cJbeLP>(new System.ServiceModel.NetTcpBinding(securityMode), SecondaryAddress);
+                if (credential != null)
+                    factory.Credentials.Windows.ClientCredential = credential;
+                hKbV0NIkrxmjDtgaD7cJbeLP channel = factory.CreateChannel();
+                System.Guid clientId = System.Guid.NewGuid();
+                string sessionId = channel.OpenSession(request, clientId);
+                if (sessionId == null)
+                    throw new System.ServiceModel.FaultException("it gave no session id");
+                int interval = license.Number02 > 0 ? license.Number02 : 60;
+                var monitor = new ActivationLicenseProvider.NetworkSessionMonitor((ulong)System.DateTime.UtcNow.Ticks, key, clientId, factory.Endpoint.Address.Uri.Port, sessionId, interval, license, channel, factory);
+                ActivationLicenseProvider.NetworkSessionMonitor.AddSession(sessionId, monitor);
+                monitor.Start();
+                result = IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid;
+                return true;
+            }
+            catch (System.ServiceModel.FaultException e)
+            {
+                message = "The licence server refused the session: " + e.Message;
+            }
+            catch (System.Exception e) when (e is System.ServiceModel.CommunicationException || e is System.TimeoutException || e is System.UriFormatException || e is System.Net.Sockets.SocketException)
+            {
+                message = "The licence server can't be reached: " + e.Message;
+            }
+            if (factory != null)
+                factory.Abort();
+            result = IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused;
+            licenseMessage = message;
+            if (!silent)
+                ShowError(message);
+            return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

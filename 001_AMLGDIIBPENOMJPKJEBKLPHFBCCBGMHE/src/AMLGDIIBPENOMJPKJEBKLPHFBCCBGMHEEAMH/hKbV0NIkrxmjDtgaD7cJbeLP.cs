@@ -7,5 +7,21 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
     [System.ServiceModel.ServiceContract]
     internal interface hKbV0NIkrxmjDtgaD7cJbeLP
     {
+        /// <summary>
+        /// Opens a session for the licence request and returns its id; a refusal comes back as a
+        /// FaultException whose reason says why.
+        /// </summary>
+        [System.ServiceModel.OperationContract]
+        string OpenSession(byte[] request, System.Guid clientId);
+
+        /// <summary>
+        /// Keeps the session alive: null when all is well, else a message for the user; a refusal
+        /// comes back as a FaultException.
+        /// </summary>
+        [System.ServiceModel.OperationContract]
+        string KeepAlive(string sessionId);
+
+        [System.ServiceModel.OperationContract]
+        void CloseSession(string sessionId);
     }
 }
