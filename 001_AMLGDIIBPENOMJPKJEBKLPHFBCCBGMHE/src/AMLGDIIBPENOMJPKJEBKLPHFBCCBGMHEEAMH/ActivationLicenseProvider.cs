@@ -616,7 +616,20 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetHardwareValue(string name)
         {
-            return null;
+            switch ((name ?? "").ToLowerInvariant())
+            {
+                case "cpu": return GetProcessorId();
+                case "bios": return GetBiosId();
+                case "board": return GetBaseBoardId();
+                case "disk": return GetDiskId();
+                case "mac": return GetMacAddress();
+                case "video": return GetVideoControllerId();
+                case "windows": return GetWindowsId();
+                case "computer": return GetComputerId();
+                case "user": return GetUserSid();
+                case "drive": return GetSystemDrive();
+                default: return "";
+            }
         }
 
         /// <summary>
@@ -627,49 +640,62 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildMachineId(bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo, bool useWindows)
         {
-            return null;
+            string[] parts = { useProcessor ? GetProcessorId() : "", useBios ? GetBiosId() : "", useBoard ? GetBaseBoardId() : "", useDisk ? GetDiskId() : "", useMac ? GetMacAddress() : "", useVideo ? GetVideoControllerId() : "", useWindows ? GetWindowsId() : "" };
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            foreach (string part in parts)
+            {
+                if (IsValidId(part)) text.Append(part).Append('|');
+            }
+            return HashValue(text.ToString());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetMachineId()
         {
-            return null;
+            return BuildMachineId(true, true, true, true, true, false, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetLegacyMachineId()
         {
-            return null;
+            return BuildShortMachineId(true, true, true, false, true, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildShortMachineId(bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo)
         {
-            return null;
+            return BuildMachineId(useProcessor, useBios, useBoard, useDisk, useMac, useVideo, false).Substring(0, 14);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildExtendedMachineId(bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo, bool useWindows)
         {
-            return null;
+            string adapters = useMac ? GetNetworkId(true) : "";
+            return HashValue(BuildMachineId(useProcessor, useBios, useBoard, useDisk, false, useVideo, useWindows) + "|" + adapters + "|" + GetComputerId());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildMachineIdWithPrefix(string prefix, bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo)
         {
-            return null;
+            return prefix + "-" + BuildMachineId(useProcessor, useBios, useBoard, useDisk, useMac, useVideo, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildMachineIdHash(bool useProcessor, bool useBios, bool useBoard, bool useDisk, bool useMac, bool useVideo, bool useWindows)
         {
-            return null;
+            return HashValue(BuildMachineId(useProcessor, useBios, useBoard, useDisk, useMac, useVideo, useWindows) + "|" + GetUserSid());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string HashValue(string value)
         {
-            return null;
+            byte[] hash;
+            using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
+            {
+                hash = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(value ?? ""));
+            }
+            string hex = System.BitConverter.ToString(hash, 0, 10).Replace("-", "");
+            return hex.Substring(0, 4) + "-" + hex.Substring(4, 4) + "-" + hex.Substring(8, 4) + "-" + hex.Substring(12, 4) + "-" + hex.Substring(16, 4);
         }
 
         /// <summary>
@@ -679,13 +705,28 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetNetworkId(bool includeVirtual)
         {
-            return null;
+            System.Collections.ArrayList ids = new System.Collections.ArrayList();
+            try
+            {
+                foreach (System.Net.NetworkInformation.NetworkInterface adapter in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    string mac = adapter.GetPhysicalAddress().ToString();
+                    bool isVirtual = IsVirtualMachineValue(adapter.Description) || IsVirtualMachineValue(adapter.Name) || IsVirtualMachineValue(mac);
+                    if (adapter.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback && IsValidId(mac) && (includeVirtual || !isVirtual)) ids.Add(mac);
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+            ids.Sort();
+            return string.Join("-", (string[])ids.ToArray(typeof(string)));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetMacAddress()
         {
-            return null;
+            if (!macAddressLoaded) { macAddress = GetNetworkId(false); macAddressLoaded = true; }
+            return macAddress;
         }
 
         /// <summary>
@@ -695,7 +736,8 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static uint GetVolumeSerial(string drive, string name, string value)
         {
-            return 0u;
+            if (volumeIdCache[drive] == null) volumeIdCache[drive] = GetDiskSerial(drive, name, value);
+            return (uint)volumeIdCache[drive];
         }
 
         /// <summary>
@@ -707,7 +749,14 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetWmiValue(string className, string propertyName)
         {
-            return null;
+            try
+            {
+                return QueryWmi(className, propertyName) ?? "";
+            }
+            catch (System.Exception)
+            {
+                return "";
+            }
         }
 
         /// <summary>
@@ -750,25 +799,35 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static uint GetDiskSerial(string drive, string name, string value)
         {
-            return 0u;
+            if (diskIdCache[drive] == null)
+            {
+                uint serial = 0u;
+                try { serial = System.Convert.ToUInt32(GetWmiValue(name + " WHERE DeviceID = '" + drive + "'", value), 16); }
+                catch (System.Exception) { }
+                diskIdCache[drive] = serial;
+            }
+            return (uint)diskIdCache[drive];
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetProcessorId()
         {
-            return null;
+            if (!processorIdLoaded) { processorId = GetWmiValue("Win32_Processor", "ProcessorId"); processorIdLoaded = true; }
+            return processorId;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetBiosId()
         {
-            return null;
+            if (!biosIdLoaded) { biosId = GetWmiValue("Win32_BIOS", "SerialNumber"); biosIdLoaded = true; }
+            return biosId;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetBaseBoardId()
         {
-            return null;
+            if (!boardIdLoaded) { boardId = GetWmiValue("Win32_BaseBoard", "SerialNumber"); boardIdLoaded = true; }
+            return boardId;
         }
 
         /// <summary>
@@ -777,49 +836,67 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool IsValidId(string value)
         {
+            if (value == null || value.Trim().Length == 0) return false;
+            if (value.Replace("-", "").Replace(":", "").Replace(".", "").Replace(" ", "").Trim('0').Length == 0) return false;
+            foreach (string placeholder in new string[] { "To be filled by O.E.M.", "None", "Default string" })
+            {
+                if (string.Equals(value.Trim(), placeholder, System.StringComparison.OrdinalIgnoreCase)) return false;
+            }
             return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetDiskId()
         {
-            return null;
+            if (!diskIdLoaded) { diskId = GetWmiValue("Win32_DiskDrive", "SerialNumber"); diskIdLoaded = true; }
+            return diskId;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string QueryWmi(string className, string propertyName)
         {
-            return null;
+            using (System.Management.ManagementObjectCollection objects = ExecuteWmiQuery("SELECT " + propertyName + " FROM " + className))
+            {
+                return GetPropertyValue(objects, propertyName);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetPropertyValue(System.Management.ManagementObjectCollection objects, string propertyName)
         {
-            return null;
+            foreach (System.Management.ManagementBaseObject item in objects)
+            {
+                object value = item[propertyName];
+                if (value != null && value.ToString().Trim().Length > 0) return value.ToString().Trim();
+            }
+            return "";
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static System.Management.ManagementObjectCollection ExecuteWmiQuery(string query)
         {
-            return null;
+            return new System.Management.ManagementObjectSearcher(query).Get();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetVideoControllerId()
         {
-            return null;
+            if (!videoIdLoaded) { videoId = GetWmiValue("Win32_VideoController", "PNPDeviceID"); videoIdLoaded = true; }
+            return videoId;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetWindowsId()
         {
-            return null;
+            if (!windowsIdLoaded) { windowsId = GetWmiValue("Win32_OperatingSystem", "SerialNumber"); windowsIdLoaded = true; }
+            return windowsId;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetComputerId()
         {
-            return null;
+            if (!computerIdLoaded) { computerId = System.Environment.MachineName; computerIdLoaded = true; }
+            return computerId;
         }
 
         /// <summary>
@@ -828,13 +905,29 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool IsVirtualMachineValue(string value)
         {
-            return true;
+            string text = (value ?? "").ToUpperInvariant();
+            foreach (string marker in new string[] { "VMWARE", "VIRTUAL", "HYPER-V", "DOCKER", "VETH" })
+            {
+                if (text.Contains(marker)) return true;
+            }
+            text = text.Replace("-", "").Replace(":", "");
+            foreach (string prefix in new string[] { "000569", "000C29", "005056", "080027", "00155D" })
+            {
+                if (text.StartsWith(prefix, System.StringComparison.Ordinal)) return true;
+            }
+            return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetFingerprint()
         {
-            return null;
+            if (!fingerprintLoaded)
+            {
+                string drive = GetSystemDrive();
+                fingerprint = HashValue(BuildExtendedMachineId(true, true, true, true, true, true, true) + "|" + BuildMachineIdHash(true, true, true, true, true, true, true) + "|" + drive + GetVolumeSerial(drive.TrimEnd('\\'), "Win32_LogicalDisk", "VolumeSerialNumber"));
+                fingerprintLoaded = true;
+            }
+            return fingerprint;
         }
 
         /// <summary>
@@ -844,13 +937,22 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetUserSid()
         {
-            return null;
+            try
+            {
+                return System.Security.Principal.WindowsIdentity.GetCurrent().User.Value;
+            }
+            catch (System.Exception)
+            {
+                return System.Environment.UserName;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetSystemDrive()
         {
-            return null;
+            string directory = System.Environment.SystemDirectory;
+            string root = string.IsNullOrEmpty(directory) ? "" : System.IO.Path.GetPathRoot(directory);
+            return string.IsNullOrEmpty(root) ? "/" : root;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
