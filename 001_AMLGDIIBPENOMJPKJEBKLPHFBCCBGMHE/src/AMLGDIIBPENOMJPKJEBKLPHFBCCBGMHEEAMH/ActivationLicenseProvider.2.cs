@@ -56,7 +56,17 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal bool Load(string path, byte[] key, byte[] signature)
             {
-                return true;
+                try
+                {
+                    byte[] encrypted = System.Convert.FromBase64String(System.IO.File.ReadAllText(path));
+                    using (System.Security.Cryptography.SymmetricAlgorithm cipher = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+                        Parse(System.Text.Encoding.UTF8.GetString(cipher.CreateDecryptor(key, signature).TransformFinalBlock(encrypted, 0, encrypted.Length)));
+                    return true;
+                }
+                catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException || e is System.FormatException || e is System.OverflowException || e is System.ArgumentException || e is System.Security.Cryptography.CryptographicException)
+                {
+                    return false;
+                }
             }
 
             /// <summary>
@@ -66,30 +76,65 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal bool GetBool(string name)
             {
-                return true;
+                return GetULong(name) != 0ul;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal int GetInt(string name)
             {
-                return 0;
+                return (int)GetULong(name);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal ulong GetULong(string name)
             {
-                return 0ul;
+                // The last line "name=number" of rawData; absent or not a number gives 0.
+                System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(rawData ?? "", "^" + System.Text.RegularExpressions.Regex.Escape(name) + "=(.*?)\r?$", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.RightToLeft);
+                ulong value;
+                return match.Success && ulong.TryParse(match.Groups[1].Value, out value) ? value : 0ul;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal string Serialize(byte[] key, byte[] signature)
             {
-                return null;
+                // Every field as a name=value line (dates as ticks, bools as 1 or 0), then the lines of
+                // rawData whose names are not fields.
+                System.Text.StringBuilder text = new System.Text.StringBuilder();
+                foreach (System.Reflection.FieldInfo field in typeof(LicenseInfo).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                {
+                    object value = field.GetValue(this);
+                    if (field.Name != "rawData")
+                        text.Append(field.Name).Append('=').Append(value is System.DateTime ? ((System.DateTime)value).Ticks : value is bool ? ((bool)value ? 1 : 0) : value).Append('\n');
+                }
+                foreach (string line in (rawData ?? "").Split('\n'))
+                    if (line.IndexOf('=') > 0 && typeof(LicenseInfo).GetField(line.Substring(0, line.IndexOf('=')), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) == null)
+                        text.Append(line).Append('\n');
+                byte[] plain = System.Text.Encoding.UTF8.GetBytes(text.ToString());
+                using (System.Security.Cryptography.SymmetricAlgorithm cipher = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+                    return System.Convert.ToBase64String(cipher.CreateEncryptor(key, signature).TransformFinalBlock(plain, 0, plain.Length));
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void Parse(string text)
             {
+                // Throws FormatException for a line that is not name=value or a value of the wrong form.
+                rawData = text;
+                foreach (string line in (text ?? "").Split('\n'))
+                {
+                    int split = line.IndexOf('=');
+                    if (split <= 0 && line.Length > 0)
+                        throw new System.FormatException("Not a name=value line.");
+                    System.Reflection.FieldInfo field = split > 0 ? typeof(LicenseInfo).GetField(line.Substring(0, split), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) : null;
+                    string value = line.Substring(split + 1).TrimEnd('\r');
+                    if (field == null || field.Name == "rawData")
+                        continue;
+                    if (field.FieldType == typeof(System.DateTime))
+                        field.SetValue(this, new System.DateTime(long.Parse(value)));
+                    else if (field.FieldType == typeof(bool))
+                        field.SetValue(this, value == "1");
+                    else
+                        field.SetValue(this, value.Length == 0 && field.FieldType == typeof(string) ? null : System.Convert.ChangeType(value, field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                }
             }
 
             /// <summary>
@@ -99,6 +144,10 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void Assign(object source)
             {
+                LicenseInfo other = source as LicenseInfo;
+                if (other != null)
+                    foreach (System.Reflection.FieldInfo field in typeof(LicenseInfo).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                        field.SetValue(this, field.GetValue(other));
             }
 
             static LicenseInfo() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
@@ -218,7 +267,48 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal bool Load(byte[] data)
             {
-                return true;
+                // The body holds the fields in declaration order (metadata token order) in BinaryWriter
+                // forms: DateTime as ticks, Items as a count and strings, Values as a count and name/value
+                // string pairs. A body that is short, malformed or longer than its fields is refused.
+                if (!IsValidData(data) || !Verify(data))
+                    return false;
+                int position = 0;
+                System.Reflection.FieldInfo[] fields = typeof(LicenseData).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                System.Array.Sort(fields, (a, b) => a.MetadataToken.CompareTo(b.MetadataToken));
+                try
+                {
+                    using (System.IO.BinaryReader reader = new System.IO.BinaryReader(new System.IO.MemoryStream(ReadBlock(ref position, data)), System.Text.Encoding.UTF8))
+                    {
+                        foreach (System.Reflection.FieldInfo field in fields)
+                        {
+                            if (field.FieldType == typeof(string))
+                                field.SetValue(this, reader.ReadString());
+                            else if (field.FieldType == typeof(bool))
+                                field.SetValue(this, reader.ReadBoolean());
+                            else if (field.FieldType == typeof(int))
+                                field.SetValue(this, reader.ReadInt32());
+                            else if (field.FieldType == typeof(System.DateTime))
+                                field.SetValue(this, new System.DateTime(reader.ReadInt64()));
+                            else if (field.FieldType == typeof(System.Collections.ArrayList))
+                            {
+                                Items = new System.Collections.ArrayList();
+                                for (int count = reader.ReadInt32(); count > 0; count--)
+                                    Items.Add(reader.ReadString());
+                            }
+                            else
+                            {
+                                Values = new System.Collections.Hashtable();
+                                for (int count = reader.ReadInt32(); count > 0; count--)
+                                    Values.Add(reader.ReadString(), reader.ReadString());
+                            }
+                        }
+                        return reader.BaseStream.Position == reader.BaseStream.Length;
+                    }
+                }
+                catch (System.Exception e) when (e is System.IO.IOException || e is System.FormatException || e is System.ArgumentException)
+                {
+                    return false;
+                }
             }
 
             /// <summary>
@@ -228,7 +318,15 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             private static byte[] ReadBlock(ref int position, byte[] data)
             {
-                return null;
+                if (data == null || position < 0 || data.Length - position < 4)
+                    return null;
+                int length = data[position] | data[position + 1] << 8 | data[position + 2] << 16 | data[position + 3] << 24;
+                if (length < 0 || length > data.Length - position - 4)
+                    return null;
+                byte[] block = new byte[length];
+                System.Buffer.BlockCopy(data, position + 4, block, 0, length);
+                position += 4 + length;
+                return block;
             }
 
             /// <summary>
@@ -238,31 +336,37 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal static bool IsValidData(byte[] data)
             {
-                return true;
+                int position = 0;
+                return ReadBlock(ref position, data) != null && ReadBlock(ref position, data) != null && position == data.Length;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal bool Verify(byte[] data)
             {
-                return true;
+                int position = 0;
+                byte[] body = ReadBlock(ref position, data);
+                byte[] signature = ReadBlock(ref position, data);
+                return SigningKey != null && body != null && signature != null && VerifySignature(SigningKey, body, signature);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal bool GetBool(string name)
             {
-                return true;
+                string value = GetString(name);
+                return value == "1" || string.Equals(value, "true", System.StringComparison.OrdinalIgnoreCase);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal int GetInt(string name)
             {
-                return 0;
+                int value;
+                return int.TryParse(GetString(name), out value) ? value : 0;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal string GetString(string name)
             {
-                return null;
+                return Values == null ? null : Values[name] as string;
             }
 
             /// <summary>

@@ -177,11 +177,13 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             private void Validate()
             {
+                System.ComponentModel.LicenseManager.Validate(typeof(LicensedComponent), this).Dispose();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public LicensedComponent()
-            { 
+            {
+                Validate();
             }
 
             static LicensedComponent() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();

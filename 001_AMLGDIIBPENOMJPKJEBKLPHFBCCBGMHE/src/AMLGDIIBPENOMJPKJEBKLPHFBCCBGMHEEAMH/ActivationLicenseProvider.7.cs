@@ -22,13 +22,15 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public ActivationLicense(object owner, string key)
             {
+                this.owner = owner;
+                this.key = key;
             }
 
             public override string LicenseKey
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get {
-                    return null;
+                    return key;
                 }
             }
 
@@ -38,6 +40,9 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void Dispose()
             {
+                owner = null;
+                key = null;
+                Data = null;
             }
 
             static ActivationLicense() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();

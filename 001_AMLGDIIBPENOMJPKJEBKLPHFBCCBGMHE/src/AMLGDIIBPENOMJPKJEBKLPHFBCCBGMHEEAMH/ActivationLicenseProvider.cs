@@ -262,12 +262,49 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override System.ComponentModel.License GetLicense(System.ComponentModel.LicenseContext context, System.Type type, object instance, bool allowExceptions)
         {
-            return null;
+            // One check at a time; an accepted licence is kept per context and type, so a second
+            // request is answered from primaryCache without finding and checking the licence again.
+            string cacheKey = GetContextKey(context) + ":" + type.AssemblyQualifiedName;
+            lock (SyncRoot)
+            {
+                if (primaryCache.ContainsKey(cacheKey))
+                    return new ActivationLicenseProvider.ActivationLicense(this, (string)primaryCache[cacheKey]);
+                if (isChecking)
+                    return null;
+                isChecking = true;
+                try
+                {
+                    System.ComponentModel.License license = CreateLicense(context, type, instance, allowExceptions, true, true, true, LicenseKeyText, LicenseFilePath, null, false, false, true);
+                    if (license != null)
+                        primaryCache[cacheKey] = license.LicenseKey;
+                    return license;
+                }
+                finally
+                {
+                    isChecking = false;
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void Initialize()
         {
+            lock (SyncRoot)
+            {
+                if (isInitialized)
+                    return;
+                isInitialized = true;
+                System.Windows.Forms.Application.ApplicationExit += OnApplicationExit;
+                try
+                {
+                    new ActivationLicenseProvider.LicensedComponent();
+                }
+                catch (System.ComponentModel.LicenseException e)
+                {
+                    ShowError(e.Message);
+                    System.Environment.Exit(1);
+                }
+            }
         }
 
         /// <summary>
@@ -278,25 +315,33 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string EncodeValue(string value)
         {
-            return null;
+            return value == null ? null : System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(value));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string DecodeValue(string value)
         {
-            return null;
+            return value == null ? null : System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(value));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string EncryptString(string value)
         {
-            return null;
+            if (value == null)
+                return null;
+            byte[] plain = System.Text.Encoding.UTF8.GetBytes(value);
+            using (System.Security.Cryptography.SymmetricAlgorithm cipher = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+                return System.Convert.ToBase64String(cipher.CreateEncryptor(EncryptionKey, EncryptionVector).TransformFinalBlock(plain, 0, plain.Length));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string DecryptString(string value)
         {
-            return null;
+            if (value == null)
+                return null;
+            byte[] encrypted = System.Convert.FromBase64String(value);
+            using (System.Security.Cryptography.SymmetricAlgorithm cipher = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+                return System.Text.Encoding.UTF8.GetString(cipher.CreateDecryptor(EncryptionKey, EncryptionVector).TransformFinalBlock(encrypted, 0, encrypted.Length));
         }
 
         /// <summary>
@@ -306,7 +351,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetContextKey(System.ComponentModel.LicenseContext context)
         {
-            return null;
+            return (context == null ? System.ComponentModel.LicenseUsageMode.Runtime : context.UsageMode).ToString();
         }
 
         /// <summary>
@@ -462,7 +507,17 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool EvaluateState(int state, ActivationLicenseProvider.LicenseData license, ref bool activated, ref bool demo, ref bool blocked, ref bool expired, ref bool valid, ref bool trial)
         {
-            return true;
+            // Blocked and expired come from the state or the licence's Flag11 and Flag03 with Date01;
+            // trial and demo from the state or Flag02 and Flag10. Refused and unknown states are not
+            // valid; a usable licence that is neither trial nor demo counts as activated.
+            ActivationLicenseProvider.LicenseData data = license ?? new ActivationLicenseProvider.LicenseData();
+            blocked = state == (int)IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Blocked || data.Flag11;
+            expired = state == (int)IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired || data.Flag03 && System.DateTime.Now > data.Date01;
+            trial = state == (int)IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Trial || data.Flag02;
+            demo = state == (int)IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Demo || data.Flag10;
+            valid = state >= (int)IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid && state < (int)IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused && !blocked && !expired;
+            activated = valid && !trial && !demo;
+            return valid;
         }
 
         /// <summary>
@@ -472,16 +527,23 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetBoolValue(ref ActivationLicenseProvider.LicenseInfo info, string name, bool value)
         {
+            SetStringValue(ref info, name, value ? "1" : "0");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetStringValue(ref ActivationLicenseProvider.LicenseInfo info, string name, string value)
         {
+            // The value replaces any earlier line of that name; Parse then refreshes the fields.
+            if (info == null)
+                info = new ActivationLicenseProvider.LicenseInfo();
+            string text = DecryptString(info.Serialize(EncryptionKey, EncryptionVector));
+            info.Parse(System.Text.RegularExpressions.Regex.Replace(text, "(?m)^" + System.Text.RegularExpressions.Regex.Escape(name) + "=.*\n?", "") + name + "=" + value + "\n");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetTypeValue(ref ActivationLicenseProvider.LicenseInfo info, System.Type type, string value)
         {
+            SetStringValue(ref info, type.FullName, value);
         }
 
         /// <summary>
@@ -491,7 +553,14 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static System.Collections.Generic.List<System.IO.DriveInfo> GetRemovableDrives()
         {
-            return null;
+            lock (removableDrives)
+            {
+                removableDrives.Clear();
+                foreach (System.IO.DriveInfo drive in System.IO.DriveInfo.GetDrives())
+                    if (IsUsbDrive(drive) && IsDriveReady(drive))
+                        removableDrives.Add(drive);
+                return new System.Collections.Generic.List<System.IO.DriveInfo>(removableDrives);
+            }
         }
 
         /// <summary>
@@ -501,13 +570,21 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool IsUsbDrive(object drive)
         {
-            return true;
+            System.IO.DriveInfo info = drive as System.IO.DriveInfo;
+            return info != null && info.DriveType == System.IO.DriveType.Removable;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool IsDriveReady(System.IO.DriveInfo drive)
         {
-            return true;
+            try
+            {
+                return drive != null && drive.IsReady;
+            }
+            catch (System.IO.IOException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -518,6 +595,19 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ReadLicenseFile(string path, string name, int index, ref ActivationLicenseProvider.LicenseInfo info)
         {
+            // The file <name>.dat in the folder path holds one encrypted LicenseInfo per line; a missing
+            // file, line or unreadable entry leaves info as it is.
+            if (info == null)
+                info = new ActivationLicenseProvider.LicenseInfo();
+            try
+            {
+                string[] entries = System.IO.File.ReadAllLines(CombinePath(path, name + ".dat"));
+                if (index < entries.Length && entries[index].Length > 0)
+                    info.Parse(DecryptString(entries[index]));
+            }
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException || e is System.FormatException || e is System.Security.Cryptography.CryptographicException)
+            {
+            }
         }
 
         /// <summary>
@@ -527,21 +617,36 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void UpdateBoolValue(ref ActivationLicenseProvider.LicenseInfo info, string name, bool value)
         {
+            UpdateStringValue(ref info, name, value ? "1" : "0");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void UpdateStringValue(ref ActivationLicenseProvider.LicenseInfo info, string name, string value)
         {
+            SetStringValue(ref info, name, value);
+            WriteLicenseFile(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), GetProductName(), info.Serialize(EncryptionKey, EncryptionVector), 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void UpdateTypeValue(ref ActivationLicenseProvider.LicenseInfo info, System.Type type, bool flag, string value)
         {
+            // flag: store the changed entry as well.
+            if (flag)
+                UpdateStringValue(ref info, type.FullName, value);
+            else
+                SetTypeValue(ref info, type, value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void WriteLicenseFile(string path, string name, string value, int index)
         {
+            string file = CombinePath(path, name + ".dat");
+            System.Collections.Generic.List<string> entries = new System.Collections.Generic.List<string>(System.IO.File.Exists(file) ? System.IO.File.ReadAllLines(file) : new string[0]);
+            while (entries.Count <= index)
+                entries.Add("");
+            entries[index] = value;
+            System.IO.Directory.CreateDirectory(path);
+            System.IO.File.WriteAllLines(file, entries.ToArray());
         }
 
         /// <summary>
@@ -552,6 +657,97 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal System.ComponentModel.License CreateLicense(System.ComponentModel.LicenseContext context, System.Type type, object instance, bool allowExceptions, bool checkTrial, bool checkNetwork, bool checkHardware, string licenseKey, string licensePath, byte[] licenseBytes, bool isService, bool showMessages, bool silent)
         {
+            silent = silent || isService;
+            byte[] data = licenseBytes;
+            string fileName = GetProductName() + ".license";
+            try
+            {
+                if (data == null && !string.IsNullOrEmpty(licenseKey))
+                    data = System.Convert.FromBase64String(licenseKey);
+                if (data == null && !string.IsNullOrEmpty(licensePath))
+                    data = ReadFileBytes(licensePath);
+                System.Reflection.Assembly entry = System.Reflection.Assembly.GetEntryAssembly();
+                string program = entry == null ? "" : (string)DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(entry);
+                if (data == null)
+                    data = ReadFileBytes(CombinePath(program == "" ? System.AppDomain.CurrentDomain.BaseDirectory : System.IO.Path.GetDirectoryName(program), fileName));
+                if (data == null)
+                    foreach (System.IO.DriveInfo drive in GetRemovableDrives())
+                        data = data ?? ReadFileBytes(CombinePath(drive.RootDirectory.FullName, fileName));
+                string saved = data != null ? null : GetLicenseKeyFromResources(type.Assembly, type) ?? (context == null ? null : context.GetSavedLicenseKey(type, null));
+                if (saved != null)
+                    data = System.Convert.FromBase64String(saved);
+            }
+            catch (System.FormatException)
+            {
+                data = new byte[0];
+            }
+
+            ActivationLicenseProvider.LicenseData license = new ActivationLicenseProvider.LicenseData();
+            IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ result = IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid;
+            bool activated = false;
+            int daysLeft = 0;
+            string message = null;
+            if (data == null)
+                message = "No licence was found for this program. This machine's id is " + GetMachineId() + ".";
+            else if (!license.Load(data))
+                message = "The licence is not valid.";
+            else
+            {
+                lock (stateLock)
+                {
+                    if (!EvaluateState((int)result, license, ref activated, ref isDemo, ref isBlocked, ref isExpired, ref isLicenseValid, ref isTrial))
+                        message = isBlocked ? "The licence is blocked." : "The licence has expired.";
+                    result = isBlocked ? IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Blocked : isExpired ? IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired : isTrial ? IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Trial : isDemo ? IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Demo : IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid;
+                }
+                string machineId = GetMachineId();
+                if (message == null && checkHardware && license.Flag01 && (string.IsNullOrEmpty(license.Text02) || license.Text02 != machineId && license.Text02 != GetLegacyMachineId()))
+                    message = "The licence is for another machine. This machine's id is " + machineId + ".";
+                if (message == null && checkTrial && license.Flag02)
+                {
+                    // This machine's state for the licence (entry 0): the trial starts on first use and
+                    // ends after TrialDays, or at once when the clock is earlier than the last time seen.
+                    System.DateTime now = System.DateTime.UtcNow;
+                    string hash = System.Convert.ToBase64String(System.Security.Cryptography.SHA256.Create().ComputeHash(data));
+                    ActivationLicenseProvider.LicenseInfo info = new ActivationLicenseProvider.LicenseInfo();
+                    ReadLicenseFile(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), GetProductName(), 0, ref info);
+                    if (info.LicenseHash != hash)
+                        info = new ActivationLicenseProvider.LicenseInfo { LicenseHash = hash, StartDate = now, TrialDays = license.Number01 };
+                    daysLeft = info.TrialDays - (int)(now - info.StartDate).TotalDays;
+                    if (daysLeft <= 0 || (ulong)now.Ticks < info.Ticks)
+                        message = "The trial has ended.";
+                    else
+                    {
+                        try
+                        {
+                            UpdateStringValue(ref info, "Ticks", now.Ticks.ToString());
+                        }
+                        catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
+                        {
+                            message = "The trial state can't be stored: " + e.Message;
+                        }
+                    }
+                    if (message != null)
+                        result = IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired;
+                }
+                if (message == null && license.Flag04 && !ValidateOnline(data, EncryptionKey, null, license, CurrentLicense, ref result, true))
+                    message = "The licence was not activated online.";
+                string serverMessage;
+                if (message == null && checkNetwork && license.Flag05 && !ValidateOnServer(data, EncryptionKey, license, CurrentLicense, ref result, isService, true, out serverMessage, System.ServiceModel.SecurityMode.None, null))
+                    message = serverMessage;
+            }
+            ActivationState = (int)(message != null && result < IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired ? IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused : result);
+            if (message == null)
+            {
+                ApplyLicense(license);
+                if (showMessages && !silent && license.Flag02)
+                    ShowMessage("Trial licence: " + daysLeft + " days left.");
+                return new ActivationLicenseProvider.ActivationLicense(this, System.Convert.ToBase64String(data));
+            }
+            licenseMessage = message;
+            if (!silent)
+                ShowError(message);
+            if (allowExceptions)
+                throw new System.ComponentModel.LicenseException(type, instance, message);
             return null;
         }
 
@@ -562,23 +758,42 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetLicenseKeyFromResources(System.Reflection.Assembly assembly, System.Type type)
         {
-            return null;
+            using (System.IO.Stream stream = assembly.GetManifestResourceStream(type.FullName + ".license"))
+                return stream == null ? null : new System.IO.StreamReader(stream).ReadToEnd().Trim();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ShowMessage(string message)
         {
+            try
+            {
+                System.Windows.Forms.MessageBox.Show(message, GetProductName(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+            }
+            catch (System.Exception)
+            {
+                System.Console.Error.WriteLine(message);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ShowError(string message)
         {
+            // Without a display (Mono on a server) MessageBox throws, and the message goes to stderr.
+            try
+            {
+                System.Windows.Forms.MessageBox.Show(message, GetProductName(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+            }
+            catch (System.Exception)
+            {
+                System.Console.Error.WriteLine(message);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetProductName()
         {
-            return null;
+            System.Reflection.Assembly entry = System.Reflection.Assembly.GetEntryAssembly();
+            return entry != null ? entry.GetName().Name : System.IO.Path.GetFileNameWithoutExtension(System.AppDomain.CurrentDomain.FriendlyName);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -701,18 +916,26 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static byte[] ReadFileBytes(string path)
         {
-            return null;
+            try
+            {
+                return System.IO.File.Exists(path) ? DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(path) : null;
+            }
+            catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
+            {
+                return null;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteFileBytes(string path, byte[] data)
         {
+            System.IO.File.WriteAllBytes(path, data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string CombinePath(string directory, string fileName)
         {
-            return null;
+            return System.IO.Path.Combine(directory ?? "", fileName);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
