@@ -46,11 +46,20 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Stop()
             {
+                isStopped = true;
+                Timer?.Dispose();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void OnTimer(object state)
             {
+                if (isStopped)
+                {
+                    return;
+                }
+                string path = (string)DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(assembly);
+                bool unchanged = path.Length > 0 && System.IO.File.GetLastWriteTime(path) <= System.Diagnostics.Process.GetCurrentProcess().StartTime;
+                ActivationLicenseProvider.RecordCheck(Counter, license, unchanged, "The program's files have been changed since it started.");
             }
 
             static AssemblyCheck()
@@ -89,11 +98,18 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Stop()
             {
+                isStopped = true;
+                Timer?.Dispose();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void OnTimer(object state)
             {
+                if (isStopped)
+                {
+                    return;
+                }
+                ActivationLicenseProvider.RecordCheck(Counter, license, license.Verify(signatureData), "The licence is no longer valid.");
             }
 
             static InstanceCheck()

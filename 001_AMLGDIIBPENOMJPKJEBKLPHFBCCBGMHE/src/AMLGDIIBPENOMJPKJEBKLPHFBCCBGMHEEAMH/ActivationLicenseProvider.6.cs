@@ -73,16 +73,34 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public ExpirationCheck(ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseInfo licenseInfo, System.Type instanceType, byte[] sKey, byte[] sData)
             {
+                this.license = license;
+                this.LicenseInfo = licenseInfo;
+                this.instanceType = instanceType;
+                this.signatureKey = sKey;
+                this.signatureData = sData;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Stop()
             {
+                isStopped = true;
+                Timer?.Dispose();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void OnTimer(object state)
             {
+                if (isStopped)
+                {
+                    return;
+                }
+                System.DateTime now = System.DateTime.Now;
+                bool passed = !(license.Flag03 && license.Date01 < now) && (ulong)now.Ticks >= LicenseInfo.Ticks;
+                if (passed)
+                {
+                    LicenseInfo.Ticks = (ulong)now.Ticks;
+                }
+                ActivationLicenseProvider.RecordCheck(Counter, license, passed, "The licence has expired or the clock has been turned back.");
             }
 
             static ExpirationCheck()
@@ -111,16 +129,29 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Stop()
             {
+                isStopped = true;
+                Timer?.Dispose();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public IntegrityCheck(ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseInfo licenseInfo, System.Type instanceType, byte[] sKey, byte[] sData)
             {
+                this.license = license;
+                this.LicenseInfo = licenseInfo;
+                this.instanceType = instanceType;
+                this.signatureKey = sKey;
+                this.signatureData = sData;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal void OnTimer(object state)
             {
+                if (isStopped)
+                {
+                    return;
+                }
+                bool unchanged = ActivationLicenseProvider.CurrentLicense == license && ActivationLicenseProvider.IsActivated && ActivationLicenseProvider.LicenseData.IsValidData(signatureData);
+                ActivationLicenseProvider.RecordCheck(Counter, license, unchanged, "The licence or its state has been changed.");
             }
 
             static IntegrityCheck()

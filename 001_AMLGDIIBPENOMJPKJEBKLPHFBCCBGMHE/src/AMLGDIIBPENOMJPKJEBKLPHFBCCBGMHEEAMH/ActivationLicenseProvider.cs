@@ -429,6 +429,11 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnCheckTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
+            lastCheckTime = System.DateTime.Now;
+            AssemblyCheck.Current?.OnTimer(null);
+            InstanceCheck.Current?.OnTimer(null);
+            ExpirationCheck.Current?.OnTimer(null);
+            IntegrityCheck.Current?.OnTimer(null);
         }
 
         /// <summary>
@@ -448,11 +453,68 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ApplyLicense(ActivationLicenseProvider.LicenseData license)
         {
+            StopChecks();
+            CurrentLicense = license;
+            IsActivated = true;
+            int period = (license.Number04 > 0 ? license.Number04 : 60) * 1000;
+            int limit = license.Number05 > 0 ? license.Number05 : 1;
+            ActivationLicenseProvider.LicenseInfo info = new ActivationLicenseProvider.LicenseInfo();
+            info.Ticks = (ulong)System.DateTime.Now.Ticks;
+            if (license.Flag06)
+            {
+                AssemblyCheck.Current = new AssemblyCheck(license, System.Reflection.Assembly.GetEntryAssembly() ?? typeof(ActivationLicenseProvider).Assembly);
+                AssemblyCheck.Current.Counter = new CheckCounter { Limit = limit };
+                AssemblyCheck.Current.Timer = new System.Threading.Timer(AssemblyCheck.Current.OnTimer, null, period, period);
+            }
+            if (license.Flag07)
+            {
+                InstanceCheck.Current = new InstanceCheck(license, info, null, null, cachedResponse);
+                InstanceCheck.Current.Counter = new CheckCounter { Limit = limit };
+                InstanceCheck.Current.Timer = new System.Threading.Timer(InstanceCheck.Current.OnTimer, null, period, period);
+            }
+            if (license.Flag08)
+            {
+                ExpirationCheck.Current = new ExpirationCheck(license, info, null, null, cachedResponse);
+                ExpirationCheck.Current.Counter = new CheckCounter { Limit = limit };
+                ExpirationCheck.Current.Timer = new System.Threading.Timer(ExpirationCheck.Current.OnTimer, null, period, period);
+            }
+            if (license.Flag09)
+            {
+                IntegrityCheck.Current = new IntegrityCheck(license, info, null, null, cachedResponse);
+                IntegrityCheck.Current.Counter = new CheckCounter { Limit = limit };
+                IntegrityCheck.Current.Timer = new System.Threading.Timer(IntegrityCheck.Current.OnTimer, null, period, period);
+            }
+        }
+
+        /// <summary>
+        /// Counts one run of a periodic check: a pass resets the counter; Limit failures in a row
+        /// clear the licence, show the message and end the program.
+        /// </summary>
+        private static void RecordCheck(ActivationLicenseProvider.CheckCounter counter, ActivationLicenseProvider.LicenseData license, bool passed, string message)
+        {
+            if (passed)
+            {
+                counter.Count = 0;
+                return;
+            }
+            if (++counter.Count >= counter.Limit)
+            {
+                ClearLicense(license);
+                ShowError(message);
+                System.Environment.Exit(1);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ClearLicense(ActivationLicenseProvider.LicenseData license)
         {
+            StopChecks();
+            if (license == null || license == CurrentLicense)
+            {
+                CurrentLicense = null;
+                IsActivated = false;
+                primaryCache.Clear();
+            }
         }
 
         /// <summary>
@@ -472,6 +534,8 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void OnApplicationExit(object sender, System.EventArgs e)
         {
+            StopChecks();
+            NetworkSessionMonitor.StopAll();
         }
 
         /// <summary>
@@ -525,11 +589,22 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetCheckEnabled(bool enabled)
         {
+            if (checkTimer == null)
+            {
+                checkTimer = new System.Timers.Timer(60000);
+                checkTimer.Elapsed += OnCheckTimerElapsed;
+            }
+            checkTimer.Enabled = enabled;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void StopChecks()
         {
+            AssemblyCheck.Current?.Stop();
+            InstanceCheck.Current?.Stop();
+            ExpirationCheck.Current?.Stop();
+            IntegrityCheck.Current?.Stop();
+            checkTimer?.Stop();
         }
 
         /// <summary>
@@ -761,7 +836,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                     if (message != null)
                         result = IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired;
                 }
-                if (message == null && license.Flag04 && !ValidateOnline(data, EncryptionKey, null, license, CurrentLicense, ref result, true))
+                if (message == null && license.Flag04 && !ValidateOnline(data, EncryptionKey, null, new ActivationLicenseProvider.LicenseData(), license, ref result, true))
                     message = "The licence was not activated online.";
                 string serverMessage;
                 if (message == null && checkNetwork && license.Flag05 && !ValidateOnServer(data, EncryptionKey, license, CurrentLicense, ref result, isService, true, out serverMessage, System.ServiceModel.SecurityMode.None, null))
@@ -770,6 +845,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             ActivationState = (int)(message != null && result < IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired ? IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused : result);
             if (message == null)
             {
+                cachedResponse = data;
                 ApplyLicense(license);
                 if (showMessages && !silent && license.Flag02)
                     ShowMessage("Trial licence: " + daysLeft + " days left.");
