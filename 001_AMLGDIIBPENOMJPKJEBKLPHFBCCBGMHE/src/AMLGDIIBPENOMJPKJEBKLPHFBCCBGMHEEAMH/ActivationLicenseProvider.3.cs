@@ -19,6 +19,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public ActivationServiceProxy(string url) : base()
             {
+                this.Url = url;
             }
 
             public event ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG ActivateCompleted
@@ -26,10 +27,12 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 add
                 {
+                    activateCompleted = (ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG)System.Delegate.Combine(activateCompleted, value);
                 }
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 remove
                 {
+                    activateCompleted = (ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG)System.Delegate.Remove(activateCompleted, value);
                 }
             }
 
@@ -38,38 +41,49 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [return: System.Xml.Serialization.XmlElementAttribute(DataType = "base64Binary")]
             public byte[] Activate([System.Xml.Serialization.XmlElementAttribute(DataType = "base64Binary")] byte[] license)
             {
-                return null; }
+                return (byte[])this.Invoke("Activate", new object[] { license })[0];
+            }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public System.IAsyncResult BeginActivate(byte[] license, System.AsyncCallback callback, object asyncState)
             {
-                return null; 
+                return this.BeginInvoke("Activate", new object[] { license }, callback, asyncState);
             }
             
             [MethodImpl(MethodImplOptions.NoInlining)]
             public byte[] EndActivate(System.IAsyncResult asyncResult)
             {
-                 return null; 
+                return (byte[])this.EndInvoke(asyncResult)[0];
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void ActivateAsync(byte[] license)
             {
+                ActivateAsync(license, null);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void ActivateAsync(byte[] license, object userState)
             {
+                if (activateOperationCompleted == null)
+                    activateOperationCompleted = new System.Threading.SendOrPostCallback(OnActivateOperationCompleted);
+                this.InvokeAsync("Activate", new object[] { license }, activateOperationCompleted, userState);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             private void OnActivateOperationCompleted(object arg)
             {
+                if (activateCompleted != null)
+                {
+                    var args = (System.Web.Services.Protocols.InvokeCompletedEventArgs)arg;
+                    activateCompleted(this, new ActivationLicenseProvider.ActivateCompletedEventArgs(args.Results, args.Error, args.Cancelled, args.UserState));
+                }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void CancelActivation(object userState)
             {
+                base.CancelAsync(userState);
             }
 
             static ActivationServiceProxy() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();

@@ -21,12 +21,14 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public ActivationClient(string url)
             {
+                service = new ActivationLicenseProvider.ActivationServiceProxy(url);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public byte[] Activate(byte[] license)
             {
-                return null; }
+                return ((ActivationLicenseProvider.ActivationServiceProxy)service).Activate(license);
+            }
 
             static ActivationClient() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }

@@ -236,7 +236,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static int GetTickSeed()
         {
-            return 0;
+            return System.Environment.TickCount;
         }
 
         /// <summary>
@@ -316,12 +316,21 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void Reseed(int seed)
         {
+            randomX = (uint)seed;
+            randomY = SeedY;
+            randomZ = SeedZ;
+            randomW = SeedW;
+            ResetState();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal int NextInt()
         {
-            return 0;
+            int value;
+            do
+                value = NextPositiveInt();
+            while (value == int.MaxValue);
+            return value;
         }
 
         /// <summary>
@@ -332,53 +341,77 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal int NextIntBelow(int maxValue)
         {
-            return 0;
+            if (maxValue < 0)
+                throw new System.ArgumentOutOfRangeException("maxValue", maxValue, "maxValue must not be negative.");
+            return (int)(NextDouble() * maxValue);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal int NextIntInRange(int minValue, int maxValue)
         {
-            return 0;
+            if (minValue > maxValue)
+                throw new System.ArgumentOutOfRangeException("minValue", minValue, "minValue must not be greater than maxValue.");
+            return NextIntInRangeUnchecked(minValue, maxValue);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private int NextIntInRangeUnchecked(int minValue, int maxValue)
         {
-            return 0;
+            return minValue + (int)(long)(UIntToDoubleScale * NextUInt() * ((long)maxValue - minValue));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal double NextDouble()
         {
-            return 0;
+            return IntToDoubleScale * NextPositiveInt();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void NextBytes(byte[] buffer)
         {
+            for (int i = 0; i < buffer.Length; i += 4)
+            {
+                uint value = NextUInt();
+                for (int j = i; j < buffer.Length && j < i + 4; j++, value >>= 8)
+                    buffer[j] = (byte)value;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal uint NextUInt()
         {
-            return 0u;
+            uint t = randomX ^ (randomX << 11);
+            randomX = randomY;
+            randomY = randomZ;
+            randomZ = randomW;
+            randomW = randomW ^ (randomW >> 19) ^ t ^ (t >> 8);
+            return randomW;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal int NextPositiveInt()
         {
-            return 0;
+            return (int)(NextUInt() & int.MaxValue);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal bool NextBool()
         {
-            return true;
+            if (bitMask == 0)
+            {
+                bitBuffer = NextUInt();
+                bitMask = Bit31;
+            }
+            bool value = (bitBuffer & bitMask) != 0;
+            bitMask >>= 1;
+            return value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ResetState()
         {
+            bitBuffer = 0;
+            bitMask = 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -417,7 +450,35 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool ValidateOnline(byte[] request, byte[] key, byte[] signature, ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseData previousLicense, ref IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ result, bool silent)
         {
-            return true;
+            string message;
+            try
+            {
+                byte[] question = new byte[request.Length + 16];
+                System.Buffer.BlockCopy(request, 0, question, 0, request.Length);
+                byte[] challenge = new byte[16];
+                new ActivationLicenseProvider().NextBytes(challenge);
+                System.Buffer.BlockCopy(challenge, 0, question, request.Length, challenge.Length);
+                byte[] answer = new ActivationLicenseProvider.ActivationClient(ServiceAddress).Activate(question);
+                if (answer != null && license.Load(answer) && previousLicense != null && license.Text01 == previousLicense.Text01)
+                {
+                    result = IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Activated;
+                    return true;
+                }
+                message = "The activation service gave no valid licence for this licensee.";
+            }
+            catch (System.Web.Services.Protocols.SoapException e)
+            {
+                message = "The activation service refused the activation: " + e.Message;
+            }
+            catch (System.Exception e)
+            {
+                message = "The activation service can't be reached or failed: " + e.Message;
+            }
+            result = IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused;
+            licenseMessage = message;
+            if (!silent)
+                ShowError(message);
+            return false;
         }
 
         /// <summary>
@@ -856,6 +917,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivationLicenseProvider()
         {
+            Reseed(GetTickSeed());
         }
 
         /// <summary>
