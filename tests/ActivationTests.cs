@@ -42,9 +42,9 @@ public class ActivationTests
     }
 
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void ValidateOnlineFailsWhenRefusedOrUnreachable(bool listening)
+    [InlineData(true, "refused the activation: " + Refusal)]
+    [InlineData(false, "can't be reached")]
+    public void ValidateOnlineFailsWhenRefusedOrUnreachable(bool listening, string expected)
     {
         int port = FreePort();
         string saved = ActivationLicenseProvider.ServiceAddress;
@@ -58,6 +58,8 @@ public class ActivationTests
                 new ActivationLicenseProvider.LicenseData(), previous, ref result, true);
             Assert.False(accepted);
             Assert.Equal(MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused, result);
+            var message = typeof(ActivationLicenseProvider).GetField("licenseMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Contains(expected, (string)message.GetValue(null));
         }
         finally
         {
