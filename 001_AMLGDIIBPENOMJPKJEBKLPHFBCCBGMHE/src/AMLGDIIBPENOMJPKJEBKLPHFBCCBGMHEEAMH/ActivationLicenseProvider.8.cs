@@ -58,13 +58,15 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             internal ActivationLicenseProvider.BigNumber InverseQ;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public RsaKey()
+            public RsaKey() : this(1024)
             {
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public RsaKey(int size)
             {
+                LegalKeySizesValue = new[] { new System.Security.Cryptography.KeySizes(384, 16384, 8) };
+                KeySizeValue = size;
             }
 
             /// <summary>
@@ -74,6 +76,24 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void FromXmlString(string xmlString)
             {
+                if (xmlString == null)
+                    throw new System.ArgumentNullException("xmlString");
+                Modulus = Exponent = D = P = Q = DP = DQ = InverseQ = null;
+                using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(new System.IO.StringReader(xmlString)))
+                {
+                    while (!reader.EOF)
+                    {
+                        // A matching ReadXmlValue has already moved the reader past its element.
+                        if (!(ReadXmlValue(reader, "Modulus", "modulus", ref Modulus) || ReadXmlValue(reader, "Exponent", "exponent", ref Exponent)
+                            || ReadXmlValue(reader, "P", "prime P", ref P) || ReadXmlValue(reader, "Q", "prime Q", ref Q)
+                            || ReadXmlValue(reader, "DP", "exponent DP", ref DP) || ReadXmlValue(reader, "DQ", "exponent DQ", ref DQ)
+                            || ReadXmlValue(reader, "InverseQ", "coefficient", ref InverseQ) || ReadXmlValue(reader, "D", "private exponent", ref D)))
+                            reader.Read();
+                    }
+                }
+                if ((object)Modulus == null || (object)Exponent == null)
+                    throw new System.Security.Cryptography.CryptographicException("RSA key XML lacks Modulus or Exponent.");
+                KeyType = (object)D == null ? KeyTypePublic : KeyTypePrivate;
             }
 
             /// <summary>
@@ -83,6 +103,18 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void ImportParameters(System.Security.Cryptography.RSAParameters par)
             {
+                if (par.Modulus == null || par.Exponent == null)
+                    throw new System.Security.Cryptography.CryptographicException("RSA parameters lack Modulus or Exponent.");
+                System.Func<byte[], ActivationLicenseProvider.BigNumber> big = b => b == null ? null : new ActivationLicenseProvider.BigNumber(b);
+                Modulus = big(par.Modulus);
+                Exponent = big(par.Exponent);
+                D = big(par.D);
+                P = big(par.P);
+                Q = big(par.Q);
+                DP = big(par.DP);
+                DQ = big(par.DQ);
+                InverseQ = big(par.InverseQ);
+                KeyType = (object)D == null ? KeyTypePublic : KeyTypePrivate;
             }
 
             /// <summary>
@@ -91,7 +123,22 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override System.Security.Cryptography.RSAParameters ExportParameters(bool includePrivateParameters)
             {
-                return new System.Security.Cryptography.RSAParameters();
+                if ((object)Modulus == null)
+                    throw new System.Security.Cryptography.CryptographicException("No key loaded.");
+                System.Security.Cryptography.RSAParameters par = new System.Security.Cryptography.RSAParameters();
+                par.Modulus = Modulus.GetBytes();
+                par.Exponent = Exponent.GetBytes();
+                // A public-only key leaves the private fields null even when they are asked for.
+                if (!includePrivateParameters)
+                    return par;
+                System.Func<ActivationLicenseProvider.BigNumber, byte[]> bytes = b => (object)b == null ? null : b.GetBytes();
+                par.D = bytes(D);
+                par.P = bytes(P);
+                par.Q = bytes(Q);
+                par.DP = bytes(DP);
+                par.DQ = bytes(DQ);
+                par.InverseQ = bytes(InverseQ);
+                return par;
             }
 
             /// <summary>
@@ -102,13 +149,24 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public byte[] SignData(byte[] rgbData)
             {
-                return null;
+                using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+                    return SignHash(md5.ComputeHash(rgbData));
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public byte[] SignHash(byte[] rgbHash)
             {
-                return null;
+                if (rgbHash == null)
+                    throw new System.ArgumentNullException("rgbHash");
+                int size = (KeySize + 7) / 8;
+                byte[] block = new byte[DigestInfoPrefix.Length + rgbHash.Length];
+                System.Buffer.BlockCopy(DigestInfoPrefix, 0, block, 0, DigestInfoPrefix.Length);
+                System.Buffer.BlockCopy(rgbHash, 0, block, DigestInfoPrefix.Length, rgbHash.Length);
+                byte[] value = DecryptValue(PadData(block, size));
+                // The signature always has the modulus' byte length, so short values get leading zeros.
+                byte[] signature = new byte[size];
+                System.Buffer.BlockCopy(value, 0, signature, size - value.Length, value.Length);
+                return signature;
             }
 
             /// <summary>
@@ -118,13 +176,27 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public bool VerifyData(byte[] rgbData, byte[] rgbSignature)
             {
-                return true;
+                if (rgbData == null)
+                    return false;
+                using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+                    return VerifyHash(md5.ComputeHash(rgbData), rgbSignature);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public bool VerifyHash(byte[] rgbHash, byte[] rgbSignature)
             {
-                return true;
+                if (rgbHash == null || rgbSignature == null || (object)Modulus == null)
+                    return false;
+                int size = (KeySize + 7) / 8;
+                if (rgbSignature.Length > size || new ActivationLicenseProvider.BigNumber(rgbSignature) >= Modulus)
+                    return false;
+                byte[] block = new byte[DigestInfoPrefix.Length + rgbHash.Length];
+                System.Buffer.BlockCopy(DigestInfoPrefix, 0, block, 0, DigestInfoPrefix.Length);
+                System.Buffer.BlockCopy(rgbHash, 0, block, DigestInfoPrefix.Length, rgbHash.Length);
+                byte[] expected = PadData(block, size);
+                byte[] value = EncryptValue(rgbSignature);
+                // The block starts with 00, which the value's minimal bytes leave out.
+                return value.Length == size - 1 && CompareBytes(value, 0, expected, 1, size - 1);
             }
 
             /// <summary>
@@ -135,20 +207,24 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override byte[] EncryptValue(byte[] rgbValue)
             {
-                return null;
+                if ((object)Modulus == null)
+                    throw new System.Security.Cryptography.CryptographicException("No key loaded.");
+                return new ActivationLicenseProvider.BigNumber(rgbValue).ModPow(Exponent, Modulus).GetBytes();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override byte[] DecryptValue(byte[] rgbValue)
             {
-                return null;
+                if (KeyType != KeyTypePrivate || (object)D == null)
+                    throw new System.Security.Cryptography.CryptographicException("The key has no private parts.");
+                return new ActivationLicenseProvider.BigNumber(rgbValue).ModPow(D, Modulus).GetBytes();
             }
 
             public override string KeyExchangeAlgorithm
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get {
-                    return null;
+                    return "RSA-PKCS1-KeyEx";
                 }
             }
 
@@ -156,7 +232,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get {
-                    return null;
+                    return "http://www.w3.org/2000/09/xmldsig#rsa-md5";
                 }
             }
 
@@ -167,16 +243,21 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 // 128-byte modulus is 1024 bits.
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 get {
-                    return 0;
+                    return (object)Modulus == null ? KeySizeValue : Modulus.BitCount();
                 }
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 set {
+                    KeySizeValue = value;
                 }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             protected override void Dispose(bool disposing)
             {
+                D = P = Q = DP = DQ = InverseQ = null;
+                if (KeyType == KeyTypePrivate)
+                    KeyType = KeyTypePublic;
+                base.Dispose(disposing);
             }
 
             /// <summary>
@@ -186,7 +267,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             private bool CompareBytes(byte[] toCompare, int toComparePosition, byte[] compare, int comparePosition, int count)
             {
-                return true;
+                return ActivationLicenseProvider.CompareBytes(toCompare, compare, toComparePosition, comparePosition, count);
             }
 
             /// <summary>
@@ -196,7 +277,15 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             internal byte[] PadData(byte[] data, int length)
             {
-                return null;
+                // PKCS#1 v1.5 block type 1: 00 01 FF .. FF 00 data, with at least eight FF bytes.
+                if (data.Length > length - 11)
+                    throw new System.Security.Cryptography.CryptographicException("Data too long for the key size.");
+                byte[] block = new byte[length];
+                block[1] = 1;
+                for (int i = 2; i < length - data.Length - 1; i++)
+                    block[i] = 0xFF;
+                System.Buffer.BlockCopy(data, 0, block, length - data.Length, data.Length);
+                return block;
             }
 
             /// <summary>
@@ -206,6 +295,16 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             private bool ReadXmlValue(System.Xml.XmlReader reader, string name, string dataName, ref ActivationLicenseProvider.BigNumber data)
             {
+                if (reader.NodeType != System.Xml.XmlNodeType.Element || reader.LocalName != name)
+                    return false;
+                try
+                {
+                    data = new ActivationLicenseProvider.BigNumber(System.Convert.FromBase64String(reader.ReadElementContentAsString()));
+                }
+                catch (System.FormatException e)
+                {
+                    throw new System.Security.Cryptography.CryptographicException("RSA key XML has a bad " + dataName + " value.", e);
+                }
                 return true;
             }
 
@@ -234,16 +333,23 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public BigNumber(BigNumber.IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG sign, uint len)
             {
+                data = new uint[len == 0 ? 1 : len];
+                length = (uint)data.Length;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public BigNumber(BigNumber ba)
             {
+                data = (uint[])ba.data.Clone();
+                length = ba.length;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public BigNumber(BigNumber ba, uint len)
             {
+                data = new uint[System.Math.Max(len, ba.length)];
+                System.Array.Copy(ba.data, data, ba.length);
+                length = ba.length;
             }
 
             /// <summary>
@@ -253,16 +359,26 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public BigNumber(byte[] vals)
             {
+                data = new uint[vals.Length == 0 ? 1 : (vals.Length + 3) / 4];
+                for (int i = 0; i < vals.Length; i++)
+                    data[i >> 2] |= (uint)vals[vals.Length - 1 - i] << (8 * (i & 3));
+                length = (uint)data.Length;
+                Normalize();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public BigNumber(uint value)
             {
+                data = new uint[] { value };
+                length = 1;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public BigNumber(ulong value)
             {
+                data = new uint[] { (uint)value, (uint)(value >> 32) };
+                length = 2;
+                Normalize();
             }
 
             /// <summary>
@@ -272,31 +388,33 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static implicit operator BigNumber(uint value)
             {
-            return null;
+                return new BigNumber(value);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static implicit operator BigNumber(int value)
             {
-            return null;
+                if (value < 0)
+                    throw new System.ArgumentOutOfRangeException("value", "A BigNumber cannot be negative.");
+                return new BigNumber((uint)value);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static implicit operator BigNumber(ulong value)
             {
-            return null;
+                return new BigNumber(value);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator +(BigNumber a, BigNumber rv)
             {
-                return null;
+                return Kernel.AddSameSign(a, rv);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator -(BigNumber a, BigNumber rv)
             {
-                return null;
+                return Kernel.Subtract(a, rv);
             }
 
             /// <summary>
@@ -306,19 +424,19 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static int operator %(BigNumber a, int value)
             {
-                return 0;
+                return (int)Kernel.DwordMod(a, (uint)value);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static uint operator %(BigNumber a, uint value)
             {
-            return 0;
+            return Kernel.DwordMod(a, value);
         }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator %(BigNumber a, BigNumber rv)
             {
-            return null;
+            return Kernel.MultiByteDivide(a, rv)[1];
         }
 
             /// <summary>
@@ -327,25 +445,30 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator /(BigNumber a, int value)
             {
-                return null;
+                return Kernel.DwordDiv(a, (uint)value);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator /(BigNumber a, BigNumber rv)
             {
-                return null;
+                return Kernel.MultiByteDivide(a, rv)[0];
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator *(BigNumber a, BigNumber rv)
             {
-                return null;
+                BigNumber r = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, a.length + rv.length);
+                Kernel.Multiply(a.data, 0, a.length, rv.data, 0, rv.length, r.data, 0);
+                r.Normalize();
+                return r;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator *(BigNumber a, int value)
             {
-                return null;
+                if (value < 0)
+                    throw new System.ArgumentOutOfRangeException("value", "A BigNumber cannot be negative.");
+                return Kernel.MultiplyByDword(a, (uint)value);
             }
 
             /// <summary>
@@ -355,13 +478,13 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator <<(BigNumber a, int shift)
             {
-                return null;
+                return Kernel.LeftShift(a, shift);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator >>(BigNumber a, int shift)
             {
-                return null;
+                return Kernel.RightShift(a, shift);
             }
 
             /// <summary>
@@ -371,13 +494,17 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public int BitCount()
             {
-                return 0;
+                Normalize();
+                int bits = 32 * ((int)length - 1);
+                for (uint w = data[length - 1]; w != 0; w >>= 1)
+                    bits++;
+                return bits;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public bool TestBit(int n)
             {
-                return true;
+                return n >= 0 && (n >> 5) < length && ((data[n >> 5] >> (n & 31)) & 1) != 0;
             }
 
             /// <summary>
@@ -387,13 +514,19 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public byte[] GetBytes()
             {
-            return null;
+            int count = (BitCount() + 7) / 8;
+            if (count == 0)
+                return new byte[1];
+            byte[] result = new byte[count];
+            for (int i = 0; i < count; i++)
+                result[count - 1 - i] = (byte)(data[i >> 2] >> (8 * (i & 3)));
+            return result;
         }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public byte[] ToByteArray()
             {
-            return null;
+            return GetBytes();
         }
 
             /// <summary>
@@ -403,13 +536,16 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool operator ==(BigNumber a, uint value)
             {
-                return true;
+                if ((object)a == null)
+                    return false;
+                a.Normalize();
+                return a.length == 1 && a.data[0] == value;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool operator !=(BigNumber a, uint value)
             {
-                return true;
+                return !(a == value);
             }
 
             /// <summary>
@@ -419,42 +555,53 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool operator ==(BigNumber a, BigNumber rv)
             {
-                return true;
+                if ((object)a == null || (object)rv == null)
+                    return (object)a == (object)rv;
+                return !(a > rv) && !(rv > a);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool operator !=(BigNumber a, BigNumber rv)
             {
-                return true;
+                return !(a == rv);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool operator >(BigNumber a, BigNumber op)
             {
-                return true;
+                a.Normalize();
+                op.Normalize();
+                if (a.length != op.length)
+                    return a.length > op.length;
+                for (int i = (int)a.length - 1; i >= 0; i--)
+                    if (a.data[i] != op.data[i])
+                        return a.data[i] > op.data[i];
+                return false;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool operator <(BigNumber a, BigNumber op)
             {
-                return true;
+                return op > a;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool operator >=(BigNumber a, BigNumber rv)
             {
-                return true;
+                return !(rv > a);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static bool operator <=(BigNumber a, BigNumber rv)
             {
-                return true;
+                return !(a > rv);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             private void Normalize()
             {
+                while (length > 1 && data[length - 1] == 0)
+                    length--;
             }
 
             /// <summary>
@@ -464,13 +611,19 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override int GetHashCode()
             {
-                return 0;
+                Normalize();
+                uint hash = length;
+                for (uint i = 0; i < length; i++)
+                    hash = hash * 31 ^ data[i];
+                return (int)hash;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override bool Equals(object o)
             {
-                return true;
+                if (o is int i)
+                    return i >= 0 && this == (uint)i;
+                return o is BigNumber b && this == b;
             }
 
             /// <summary>
@@ -481,13 +634,13 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [MethodImpl(MethodImplOptions.NoInlining)]
             public BigNumber ModInverse(BigNumber modulus)
             {
-                return null;
+                return Kernel.ModInverse(this, modulus);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public BigNumber ModPow(BigNumber exp, BigNumber modulus)
             {
-                return null;
+                return new Reducer(modulus).Pow(this, exp);
             }
 
             static BigNumber() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
@@ -504,29 +657,57 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public Reducer(BigNumber quo)
                 {
+                    // Barrett reduction: with k the modulus' word count and b = 2^32, constant = floor(b^(2k) / modulus).
+                    modulus = quo;
+                    constant = new BigNumber(1u) << (int)(64 * quo.length);
+                    constant = constant / quo;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public void Reduce(BigNumber rv)
                 {
+                    // Valid for rv < b^(2k); leaves rv mod modulus in rv itself.
+                    uint k = modulus.length;
+                    BigNumber q = Kernel.RightShift(Kernel.RightShift(rv, (int)(32 * (k - 1))) * constant, (int)(32 * (k + 1)));
+                    for (uint i = k + 1; i < rv.length; i++)
+                        rv.data[i] = 0;
+                    rv.length = System.Math.Min(rv.length, k + 1);
+                    rv.Normalize();
+                    BigNumber qm = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, k + 1);
+                    Kernel.MultiplyMod2p32pmod(q.data, 0, (int)q.length, modulus.data, 0, (int)k, qm.data, 0, (int)(k + 1));
+                    qm.Normalize();
+                    if (rv < qm)
+                        Kernel.PlusEq(rv, new BigNumber(1u) << (int)(32 * (k + 1)));
+                    Kernel.MinusEq(rv, qm);
+                    while (rv >= modulus)
+                        Kernel.MinusEq(rv, modulus);
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public BigNumber Multiply(BigNumber phi, BigNumber plo)
                 {
-                    return null;
+                    return phi * plo;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public BigNumber Pow(BigNumber rv, BigNumber rm)
                 {
-                    return null;
+                    BigNumber b = rv % modulus, result = new BigNumber(1u) % modulus;
+                    for (int i = rm.BitCount() - 1; i >= 0; i--)
+                    {
+                        result = MultiplyMod(result, result);
+                        if (rm.TestBit(i))
+                            result = MultiplyMod(result, b);
+                    }
+                    return result;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public BigNumber MultiplyMod(BigNumber phi, BigNumber plo)
                 {
-                    return null;
+                    BigNumber r = Multiply(phi, plo);
+                    Reduce(r);
+                    return r;
                 }
 
                 /// <summary>
@@ -536,7 +717,17 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public BigNumber PowSmall(uint tdh, BigNumber tdo)
                 {
-                    return null;
+                    BigNumber result = new BigNumber(1u) % modulus;
+                    for (int i = tdo.BitCount() - 1; i >= 0; i--)
+                    {
+                        result = MultiplyMod(result, result);
+                        if (tdo.TestBit(i))
+                        {
+                            result = Kernel.MultiplyByDword(result, tdh);
+                            Reduce(result);
+                        }
+                    }
+                    return result;
                 }
 
                 static Reducer() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
@@ -550,7 +741,9 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber AddSameSign(BigNumber bi1, BigNumber bi2) {
-                    return null;
+                    BigNumber r = new BigNumber(bi1, System.Math.Max(bi1.length, bi2.length) + 1);
+                    PlusEq(r, bi2);
+                    return r;
                 }
 
                 /// <summary>
@@ -559,15 +752,43 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 /// </summary>
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber Subtract(BigNumber big, BigNumber small) {
-                    return null; 
+                    BigNumber r = new BigNumber(big);
+                    MinusEq(r, small);
+                    return r;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static void MinusEq(BigNumber bi1, BigNumber bi2) {
+                if (bi1 < bi2)
+                    throw new System.ArithmeticException("A BigNumber cannot become negative.");
+                long borrow = 0;
+                for (uint i = 0; i < bi1.length; i++)
+                {
+                    long d = (long)bi1.data[i] - (i < bi2.length ? bi2.data[i] : 0) - borrow;
+                    bi1.data[i] = (uint)d;
+                    borrow = d < 0 ? 1 : 0;
+                }
+                bi1.Normalize();
             }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static void PlusEq(BigNumber bi1, BigNumber bi2) {
+                uint n = System.Math.Max(bi1.length, bi2.length) + 1;
+                if (bi1.data.Length < n)
+                {
+                    uint[] grown = new uint[n];
+                    System.Array.Copy(bi1.data, grown, bi1.length);
+                    bi1.data = grown;
+                }
+                ulong carry = 0;
+                for (uint i = 0; i < n; i++)
+                {
+                    carry += (ulong)(i < bi1.length ? bi1.data[i] : 0) + (i < bi2.length ? bi2.data[i] : 0);
+                    bi1.data[i] = (uint)carry;
+                    carry >>= 32;
+                }
+                bi1.length = n;
+                bi1.Normalize();
             }
 
                 /// <summary>
@@ -576,17 +797,27 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 /// </summary>
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static uint SingleByteDivideInPlace(BigNumber n, uint d) {
-                    return 0;
+                    if (d == 0)
+                        throw new System.DivideByZeroException();
+                    ulong r = 0;
+                    for (int i = (int)n.length - 1; i >= 0; i--)
+                    {
+                        r = (r << 32) | n.data[i];
+                        n.data[i] = (uint)(r / d);
+                        r %= d;
+                    }
+                    n.Normalize();
+                    return (uint)r;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static uint DwordMod(BigNumber n, uint d) {
-                    return 0;
+                    return SingleByteDivideInPlace(new BigNumber(n), d);
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber DwordDiv(BigNumber n, uint d) {
-                    return null;
+                    return DwordDivMod(n, d)[0];
                 }
 
                 /// <summary>
@@ -595,27 +826,69 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 /// </summary>
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber[] DwordDivMod(BigNumber n, uint d) {
-                    return null;
+                    BigNumber q = new BigNumber(n);
+                    uint r = SingleByteDivideInPlace(q, d);
+                    return new BigNumber[] { q, new BigNumber(r) };
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber[] MultiByteDivide(BigNumber bi1, BigNumber bi2) {
-                    return null;
+                    // Shift-and-subtract long division, one bit of the quotient at a time.
+                    if (bi2 == 0)
+                        throw new System.DivideByZeroException();
+                    if (bi2.length == 1)
+                        return DwordDivMod(bi1, bi2.data[0]);
+                    BigNumber q = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Zero, bi1.length), r = new BigNumber(0u);
+                    for (int i = bi1.BitCount() - 1; i >= 0; i--)
+                    {
+                        r = LeftShift(r, 1);
+                        if (bi1.TestBit(i))
+                            r.data[0] |= 1;
+                        if (r >= bi2)
+                        {
+                            MinusEq(r, bi2);
+                            q.data[i >> 5] |= 1u << (i & 31);
+                        }
+                    }
+                    q.Normalize();
+                    return new BigNumber[] { q, r };
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber LeftShift(BigNumber bi, int n) {
-                    return null;
+                    int words = n >> 5, bits = n & 31;
+                    BigNumber r = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, bi.length + (uint)words + 1);
+                    for (int i = 0; i < bi.length; i++)
+                    {
+                        ulong v = (ulong)bi.data[i] << bits;
+                        r.data[i + words] |= (uint)v;
+                        r.data[i + words + 1] = (uint)(v >> 32);
+                    }
+                    r.Normalize();
+                    return r;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber RightShift(BigNumber bi, int n) {
-                    return null;
+                    int words = n >> 5, bits = n & 31;
+                    if (words >= bi.length)
+                        return new BigNumber(0u);
+                    BigNumber r = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, bi.length - (uint)words);
+                    for (int i = 0; i < r.length; i++)
+                    {
+                        ulong v = bi.data[i + words] | (i + words + 1 < bi.length ? (ulong)bi.data[i + words + 1] << 32 : 0);
+                        r.data[i] = (uint)(v >> bits);
+                    }
+                    r.Normalize();
+                    return r;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber MultiplyByDword(BigNumber n, uint f) {
-                    return null;
+                    BigNumber r = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, n.length + 1);
+                    Multiply(n.data, 0, n.length, new uint[] { f }, 0, 1, r.data, 0);
+                    r.Normalize();
+                    return r;
                 }
 
                 /// <summary>
@@ -624,6 +897,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 /// </summary>
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static void Multiply(uint[] x, uint xOffset, uint xCount, uint[] y, uint yOffset, uint yCount, uint[] r, uint rOffset) {
+                    MultiplyMod2p32pmod(x, (int)xOffset, (int)xCount, y, (int)yOffset, (int)yCount, r, (int)rOffset, (int)(xCount + yCount));
                 }
 
                 /// <summary>
@@ -632,6 +906,19 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 /// </summary>
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static void MultiplyMod2p32pmod(uint[] x, int xOffset, int xCount, uint[] y, int yOffset, int yCount, uint[] r, int rOffset, int rCount) {
+                    // Schoolbook product keeping only the low rCount words; r must start zeroed there.
+                    for (int i = 0; i < xCount && i < rCount; i++)
+                    {
+                        ulong carry = 0;
+                        for (int j = 0; j < yCount && i + j < rCount; j++)
+                        {
+                            carry += (ulong)x[xOffset + i] * y[yOffset + j] + r[rOffset + i + j];
+                            r[rOffset + i + j] = (uint)carry;
+                            carry >>= 32;
+                        }
+                        if (i + yCount < rCount)
+                            r[rOffset + i + yCount] = (uint)carry;
+                    }
                 }
 
                 /// <summary>
@@ -640,7 +927,13 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 /// </summary>
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber Gcd(BigNumber a, BigNumber b) {
-                    return null;
+                    while (b != 0)
+                    {
+                        BigNumber t = a % b;
+                        a = b;
+                        b = t;
+                    }
+                    return a;
                 }
 
                 /// <summary>
@@ -649,12 +942,25 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 /// </summary>
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static uint ModInverse(BigNumber bi, uint modulus) {
-                    return 0;
+                    return ModInverse(bi, new BigNumber(modulus)).data[0];
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber ModInverse(BigNumber bi, BigNumber modulus) {
-                    return null;
+                    // Extended Euclid with the coefficient kept mod modulus, so no negative values arise.
+                    BigNumber r0 = modulus, r1 = bi % modulus, t0 = new BigNumber(0u), t1 = new BigNumber(1u);
+                    while (r1 != 0)
+                    {
+                        BigNumber[] qr = MultiByteDivide(r0, r1);
+                        BigNumber t2 = (t0 + modulus - qr[0] * t1 % modulus) % modulus;
+                        t0 = t1;
+                        t1 = t2;
+                        r0 = r1;
+                        r1 = qr[1];
+                    }
+                    if (r0 != 1)
+                        throw new System.ArithmeticException("No inverse exists for this modulus.");
+                    return t0;
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]

@@ -393,6 +393,12 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool CompareBytes(byte[] first, byte[] second, int firstOffset, int secondOffset, int count)
         {
+            if (first == null || second == null || count < 0 || firstOffset < 0 || secondOffset < 0
+                || firstOffset + count > first.Length || secondOffset + count > second.Length)
+                return false;
+            for (int i = 0; i < count; i++)
+                if (first[firstOffset + i] != second[secondOffset + i])
+                    return false;
             return true;
         }
 
@@ -717,13 +723,15 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static ActivationLicenseProvider.RsaKey CreateRsa(string keyXml, int keySize)
         {
-            return null;
+            ActivationLicenseProvider.RsaKey key = new ActivationLicenseProvider.RsaKey(keySize);
+            key.FromXmlString(keyXml);
+            return key;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool VerifySignature(ActivationLicenseProvider.RsaKey key, byte[] data, byte[] signature)
         {
-            return true;
+            return key != null && key.VerifyData(data, signature);
         }
 
         /// <summary>
