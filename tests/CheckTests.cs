@@ -72,4 +72,32 @@ public class CheckTests
         stopped.OnTimer(null);
         Assert.Equal(0, stopped.Counter.Count);
     }
+
+    [Fact]
+    public void IntegrityCheckPassesWhileTheStoredLicenceIsUnchangedAndCountsAChange()
+    {
+        FieldInfo stored = typeof(ActivationLicenseProvider).GetField("cachedResponse", BindingFlags.NonPublic | BindingFlags.Static);
+        var license = new ActivationLicenseProvider.LicenseData();
+        byte[] bytes = { 1, 0, 0, 0, 7, 1, 0, 0, 0, 9 };
+        var check = new ActivationLicenseProvider.IntegrityCheck(license, new ActivationLicenseProvider.LicenseInfo(), null, null, (byte[])bytes.Clone()) { Counter = new ActivationLicenseProvider.CheckCounter { Limit = 3, Count = 1 } };
+        object before = stored.GetValue(null);
+        ActivationLicenseProvider.CurrentLicense = license;
+        ActivationLicenseProvider.IsActivated = true;
+        try
+        {
+            stored.SetValue(null, bytes);
+            check.OnTimer(null);
+            Assert.Equal(0, check.Counter.Count);
+
+            bytes[4] = 8;
+            check.OnTimer(null);
+            Assert.Equal(1, check.Counter.Count);
+        }
+        finally
+        {
+            stored.SetValue(null, before);
+            ActivationLicenseProvider.CurrentLicense = null;
+            ActivationLicenseProvider.IsActivated = false;
+        }
+    }
 }

@@ -150,7 +150,8 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 {
                     return;
                 }
-                bool unchanged = ActivationLicenseProvider.CurrentLicense == license && ActivationLicenseProvider.IsActivated && ActivationLicenseProvider.LicenseData.IsValidData(signatureData);
+                bool unchanged = ActivationLicenseProvider.CurrentLicense == license && ActivationLicenseProvider.IsActivated && signatureData.Length == ActivationLicenseProvider.cachedResponse.Length
+                    && ActivationLicenseProvider.CompareBytes(signatureData, ActivationLicenseProvider.cachedResponse, 0, 0, signatureData.Length);
                 ActivationLicenseProvider.RecordCheck(Counter, license, unchanged, "The licence or its state has been changed.");
             }
 
