@@ -8,15 +8,6 @@ using Xunit;
 [Collection("LicenseState")]
 public class ActivationTests
 {
-    static int FreePort()
-    {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     const string Refusal = "Activation refused: this stand-in activation service refuses every activation.";
 
     static string Address(int port) => "http://127.0.0.1:" + port + "/activation.asmx";
@@ -24,7 +15,7 @@ public class ActivationTests
     [Fact]
     public void ClientGetsTheRefusalSyncAndAsync()
     {
-        int port = FreePort();
+        int port = TestPorts.FreePort();
         using (ActivationService.Start(port))
         {
             var e = Assert.ThrowsAny<SoapException>(() => new ActivationLicenseProvider.ActivationClient(Address(port)).Activate(new byte[] { 1, 2 }));
@@ -46,7 +37,7 @@ public class ActivationTests
     [InlineData(false, "can't be reached")]
     public void ValidateOnlineFailsWhenRefusedOrUnreachable(bool listening, string expected)
     {
-        int port = FreePort();
+        int port = TestPorts.FreePort();
         string saved = ActivationLicenseProvider.ServiceAddress;
         ActivationLicenseProvider.ServiceAddress = Address(port);
         IDisposable server = listening ? ActivationService.Start(port) : null;

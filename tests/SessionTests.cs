@@ -9,15 +9,6 @@ using Xunit;
 [Collection("LicenseState")]
 public class SessionTests
 {
-    static int FreePort()
-    {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     static string Address(int port) => "net.tcp://127.0.0.1:" + port + "/sessions";
 
     [Theory]
@@ -25,7 +16,7 @@ public class SessionTests
     [InlineData(false, "can't be reached")]
     public void ValidateOnServerFailsWithTheReason(bool listening, string expected)
     {
-        int port = FreePort();
+        int port = TestPorts.FreePort();
         ActivationLicenseProvider.SecondaryAddress = Address(port);
         IDisposable server = listening ? SessionService.Start(port) : null;
         try
@@ -50,7 +41,7 @@ public class SessionTests
     [InlineData(true)]
     public void RefusedOrLostKeepAliveEndsTheSessionAndResetsTheLicence(bool serverGone)
     {
-        int port = FreePort();
+        int port = TestPorts.FreePort();
         IDisposable server = SessionService.Start(port);
         {
             var binding = new NetTcpBinding(SecurityMode.None) { OpenTimeout = TimeSpan.FromSeconds(2), SendTimeout = TimeSpan.FromSeconds(2) };
