@@ -35,4 +35,13 @@ public class HelperTests
         Assert.Equal(Path.GetFullPath(assembly.Location), Path.GetFullPath(path));
         Assert.Equal(File.ReadAllBytes(path), FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(path));
     }
+
+    [Fact]
+    public void AFileThatEndsBeforeItsLengthIsRefusedNotReadForever()
+    {
+        // A sysfs file reports 4096 bytes and holds fewer, like a file cut short while it is read.
+        var read = System.Threading.Tasks.Task.Run(() => ActivationLicenseProvider.ReadFileBytes("/sys/class/net/lo/address"));
+        Assert.True(read.Wait(10000));
+        Assert.Null(read.Result);
+    }
 }

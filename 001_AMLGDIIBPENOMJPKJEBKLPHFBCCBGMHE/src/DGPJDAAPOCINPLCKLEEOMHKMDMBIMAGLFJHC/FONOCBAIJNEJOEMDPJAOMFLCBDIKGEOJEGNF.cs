@@ -41,11 +41,13 @@ namespace DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC
                 int count;
                 // One Read call may return fewer bytes than asked for, so the loop keeps reading.
                 // For a 10-byte file read as 6 and then 4 bytes, index goes 0, 6, 10 and num goes
-                // 10, 4, 0.
+                // 10, 4, 0. A file that ends before its length (cut short while read) throws.
                 for (; num > 0; num -= count)
                 {
                   
                         count = fileStream.Read(array, index, num);
+                    if (count == 0)
+                        throw new EndOfStreamException();
                     index += count;
                 }
 
