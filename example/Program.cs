@@ -1,6 +1,6 @@
 // The shortest protected program: it checks its licence at start and runs only when that passes.
 // "Example machine-id" prints this machine's id, the one that a machine-locked licence names.
-using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
+using Licensing;
 
 internal static class Program
 {

@@ -1,8 +1,7 @@
 using System;
 using System.Threading;
 using System.Web.Services.Protocols;
-using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
-using IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG;
+using Licensing;
 using Xunit;
 
 [Collection("LicenseState")]

@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
+using Licensing;
 using Xunit;
 
 [Collection("LicenseState")]

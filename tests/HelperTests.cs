@@ -1,10 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
-using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
-using DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC;
+using Licensing;
+using Protection;
 using LicenseChecks;
-using NBAHHBGAGMMLLPBANOCBMBGLLJGDDDDCLCEI;
 using Xunit;
 
 public class HelperTests

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
+using Licensing;
 using Xunit;
 
 public class LicenseCheckTests

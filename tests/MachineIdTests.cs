@@ -1,4 +1,4 @@
-using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
+using Licensing;
 using Xunit;
 
 public class MachineIdTests

@@ -3,10 +3,10 @@ using System.Linq;
 using System.Numerics;
 using System.Security.Cryptography;
 using System.Text;
-using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
+using Licensing;
 using Xunit;
-using Big = AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH.ActivationLicenseProvider.BigNumber;
-using Key = AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH.ActivationLicenseProvider.RsaKey;
+using Big = Licensing.ActivationLicenseProvider.BigNumber;
+using Key = Licensing.ActivationLicenseProvider.RsaKey;
 
 public class RsaTests
 {

@@ -2,8 +2,7 @@ using System;
 using System.Diagnostics;
 using System.ServiceModel;
 using System.Threading;
-using AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH;
-using IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG;
+using Licensing;
 using Xunit;
 
 [Collection("LicenseState")]

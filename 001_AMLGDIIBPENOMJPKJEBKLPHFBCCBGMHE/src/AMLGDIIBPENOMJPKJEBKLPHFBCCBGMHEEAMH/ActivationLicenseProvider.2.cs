@@ -10,7 +10,7 @@
  */
 using System.Runtime.CompilerServices;
 
-namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
+namespace Licensing
 {
     internal partial class ActivationLicenseProvider
     {
@@ -59,7 +59,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 try
                 {
                     byte[] encrypted = System.Convert.FromBase64String(System.IO.File.ReadAllText(path));
-                    using (System.Security.Cryptography.SymmetricAlgorithm cipher = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+                    using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
                         Parse(System.Text.Encoding.UTF8.GetString(cipher.CreateDecryptor(key, signature).TransformFinalBlock(encrypted, 0, encrypted.Length)));
                     return true;
                 }
@@ -110,7 +110,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                     if (line.IndexOf('=') > 0 && typeof(LicenseInfo).GetField(line.Substring(0, line.IndexOf('=')), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) == null)
                         text.Append(line).Append('\n');
                 byte[] plain = System.Text.Encoding.UTF8.GetBytes(text.ToString());
-                using (System.Security.Cryptography.SymmetricAlgorithm cipher = DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+                using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
                     return System.Convert.ToBase64String(cipher.CreateEncryptor(key, signature).TransformFinalBlock(plain, 0, plain.Length));
             }
 
@@ -150,7 +150,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                         field.SetValue(this, field.GetValue(other));
             }
 
-            static LicenseInfo() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static LicenseInfo() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
         /// <summary>
@@ -375,8 +375,8 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             /// </summary>
             static LicenseData()
             {
-                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -7,7 +7,7 @@
  */
 using System.Runtime.CompilerServices;
 
-namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
+namespace Licensing
 {
     internal partial class ActivationLicenseProvider
     {
@@ -30,7 +30,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 return ((ActivationLicenseProvider.ActivationServiceProxy)service).Activate(license);
             }
 
-            static ActivationClient() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivationClient() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
         [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential)]
@@ -77,7 +77,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             public int LeaseObtained; 
             public int LeaseExpires;
 
-            static AdapterInfo() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static AdapterInfo() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             public ActivationLicenseProvider.IpAddressText IpMask; 
             public int Context;
 
-            static IpAddressString() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static IpAddressString() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
         internal struct IpAddressText
@@ -99,7 +99,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
             [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 16)]
             public string Value;
 
-            static IpAddressText() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static IpAddressText() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
     }
 }

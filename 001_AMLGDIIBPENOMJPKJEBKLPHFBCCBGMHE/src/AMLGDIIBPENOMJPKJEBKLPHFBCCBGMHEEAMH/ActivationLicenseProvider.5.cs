@@ -10,7 +10,7 @@
  */
 using System.Runtime.CompilerServices;
 
-namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
+namespace Licensing
 {
     internal partial class ActivationLicenseProvider
     {
@@ -57,15 +57,15 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 {
                     return;
                 }
-                string path = (string)DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(assembly);
+                string path = (string)Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(assembly);
                 bool unchanged = path.Length > 0 && System.IO.File.GetLastWriteTime(path) <= System.Diagnostics.Process.GetCurrentProcess().StartTime;
                 ActivationLicenseProvider.RecordCheck(Counter, license, unchanged, "The program's files have been changed since it started.");
             }
 
             static AssemblyCheck()
             {
-                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
             }
         }
 
@@ -114,8 +114,8 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
 
             static InstanceCheck()
             {
-                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
             }
         }
 
@@ -372,8 +372,8 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
 
             static NetworkSessionMonitor()
             {
-                DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
                 // The dictionary is created here, after the two opening calls, so it exists before
                 // any static session method can run.
                 sessions = new System.Collections.Generic.Dictionary<string, ActivationLicenseProvider.NetworkSessionMonitor>();

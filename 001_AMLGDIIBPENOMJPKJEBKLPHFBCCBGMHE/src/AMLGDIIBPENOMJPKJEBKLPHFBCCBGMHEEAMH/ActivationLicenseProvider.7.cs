@@ -5,7 +5,7 @@
  */
 using System.Runtime.CompilerServices;
 
-namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
+namespace Licensing
 {
     internal partial class ActivationLicenseProvider
     {
@@ -45,7 +45,7 @@ namespace AMLGDIIBPENOMJPKJEBKLPHFBCCBGMHEEAMH
                 Data = null;
             }
 
-            static ActivationLicense() => DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivationLicense() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
     }
 }

@@ -2,7 +2,7 @@
  * The other half of the shared helpers: the setup that every static constructor calls first, the
  * lookup of the protected build's hidden strings, the cipher and the IV derived from a key.
  */
-namespace DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC
+namespace Protection
 {
     using System.Security.Cryptography;
 

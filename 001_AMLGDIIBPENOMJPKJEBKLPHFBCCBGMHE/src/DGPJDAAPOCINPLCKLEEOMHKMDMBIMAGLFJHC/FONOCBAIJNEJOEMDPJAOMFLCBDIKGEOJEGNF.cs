@@ -5,7 +5,7 @@
  * fixed bytes or fixed booleans, plus a marker attribute whose static constructor, like those in
  * the other classes, calls JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI.
  */
-namespace DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC
+namespace Protection
 {
     using System;
     using System.Data;

@@ -3,7 +3,7 @@
  * the licence's own fields, into the six state flags; ActivationState keeps the last one as int,
  * -1 before any answer.
  */
-namespace IDMKKFPHFONMHEOCJDHOGNANOCPBEACCHLBG
+namespace Licensing
 {
     internal enum MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ
     {

@@ -3,11 +3,11 @@
  * shared setup first and then caches one module handle, so both resolvers look up every token only
  * in that module.
  */
-namespace NBAHHBGAGMMLLPBANOCBMBGLLJGDDDDCLCEI
+namespace Protection
 {
     using System;
     using System.Security.Cryptography;
-    using static DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF;
+    using static Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF;
 
     internal class NHKCDNOOMNHKIIJIAFANGBAIFOJOKHFMBCEO {
         internal static ModuleHandle hiBtWFfZP;

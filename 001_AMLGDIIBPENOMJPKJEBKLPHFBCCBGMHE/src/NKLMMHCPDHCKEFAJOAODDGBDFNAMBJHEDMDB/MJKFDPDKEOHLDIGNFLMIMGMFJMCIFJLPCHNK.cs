@@ -3,10 +3,8 @@
  * member is first used. Both internal methods have empty bodies, so a call to either one only
  * triggers that setup.
  */
-namespace NKLMMHCPDHCKEFAJOAODDGBDFNAMBJHEDMDB
+namespace Protection
 {
-    using DGPJDAAPOCINPLCKLEEOMHKMDMBIMAGLFJHC;
-
     using System.Management;
     using System.ServiceModel;
     using System.Runtime;
