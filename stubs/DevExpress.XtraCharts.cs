@@ -1,5 +1,5 @@
 // Stand-in for the DevExpress.XtraCharts namespace, which no package registry serves.
-// MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.cs only imports the namespace and uses none of its types,
+// SetupHooks.cs only imports the namespace and uses none of its types,
 // so an empty namespace is all that it needs.
 namespace DevExpress.XtraCharts
 {

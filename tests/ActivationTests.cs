@@ -42,12 +42,12 @@ public class ActivationTests
         IDisposable server = listening ? ActivationService.Start(port) : null;
         try
         {
-            var result = MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid;
+            var result = LicenseState.Valid;
             var previous = new ActivationLicenseProvider.LicenseData { Text01 = "someone" };
             bool accepted = ActivationLicenseProvider.ValidateOnline(new byte[] { 1 }, new byte[] { 2 }, new byte[] { 3 },
                 new ActivationLicenseProvider.LicenseData(), previous, ref result, true);
             Assert.False(accepted);
-            Assert.Equal(MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused, result);
+            Assert.Equal(LicenseState.Refused, result);
             var message = typeof(ActivationLicenseProvider).GetField("licenseMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             Assert.Contains(expected, (string)message.GetValue(null));
         }

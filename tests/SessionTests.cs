@@ -20,13 +20,13 @@ public class SessionTests
         IDisposable server = listening ? SessionService.Start(port) : null;
         try
         {
-            var result = MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid;
+            var result = LicenseState.Valid;
             string message;
             bool accepted = ActivationLicenseProvider.ValidateOnServer(new byte[] { 1 }, new byte[] { 2 }, new ActivationLicenseProvider.LicenseData(), null,
                 ref result, false, true, out message, SecurityMode.None, null);
             Assert.False(accepted);
             Assert.Contains(expected, message);
-            Assert.Equal(MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused, result);
+            Assert.Equal(LicenseState.Refused, result);
             Assert.Equal(0, ActivationLicenseProvider.NetworkSessionMonitor.GetSessionCount());
         }
         finally
@@ -44,7 +44,7 @@ public class SessionTests
         IDisposable server = SessionService.Start(port);
         {
             var binding = new NetTcpBinding(SecurityMode.None) { OpenTimeout = TimeSpan.FromSeconds(2), SendTimeout = TimeSpan.FromSeconds(2) };
-            var factory = new ChannelFactory<hKbV0NIkrxmjDtgaD7cJbeLP>(binding, Address(port));
+            var factory = new ChannelFactory<ILicenseSessionService>(binding, Address(port));
             var license = new ActivationLicenseProvider.LicenseData();
             var channel = factory.CreateChannel();
             var monitor = new ActivationLicenseProvider.NetworkSessionMonitor(0, new byte[1], Guid.NewGuid(), port, "s1", 1, license, channel, factory);

@@ -38,7 +38,7 @@ namespace LicenseChecks
                     }
                 }
 
-                SymmetricAlgorithm symmetricAlgorithm = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN();
+                SymmetricAlgorithm symmetricAlgorithm = Protection.SharedHelpers.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN();
                 symmetricAlgorithm.Mode = CipherMode.CBC;
                 ICryptoTransform transform = symmetricAlgorithm.CreateDecryptor(key, iv);
                 MemoryStream memoryStream = new MemoryStream();
@@ -55,8 +55,8 @@ namespace LicenseChecks
 
             if (TUn1PbMML.Length == 0)
             {
-                object tokenValue = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(typeof(LicenseVerifier).Assembly);
-                TUn1PbMML = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(tokenValue.ToString());
+                object tokenValue = Protection.SharedHelpers.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(typeof(LicenseVerifier).Assembly);
+                TUn1PbMML = Protection.SharedHelpers.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(tokenValue.ToString());
             }
 
             int index = 0;

@@ -6,7 +6,7 @@ public static class SessionService
     internal const string Refusal = "This stand-in licence server refuses every session.";
 
     [System.ServiceModel.ServiceBehavior(InstanceContextMode = System.ServiceModel.InstanceContextMode.Single, IncludeExceptionDetailInFaults = true)]
-    private class RefusingService : Licensing.hKbV0NIkrxmjDtgaD7cJbeLP
+    private class RefusingService : Licensing.ILicenseSessionService
     {
         public string OpenSession(byte[] request, System.Guid clientId)
         {
@@ -26,7 +26,7 @@ public static class SessionService
     public static System.IDisposable Start(int port)
     {
         var host = new System.ServiceModel.ServiceHost(new RefusingService());
-        host.AddServiceEndpoint(typeof(Licensing.hKbV0NIkrxmjDtgaD7cJbeLP),
+        host.AddServiceEndpoint(typeof(Licensing.ILicenseSessionService),
             new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None),
             "net.tcp://127.0.0.1:" + port + "/sessions");
         host.Open();

@@ -4,7 +4,7 @@ namespace Licensing
 {
     internal partial class ActivationLicenseProvider
     {
-        internal delegate void HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG(object sender, ActivationLicenseProvider.ActivateCompletedEventArgs e);
+        internal delegate void ActivateCompletedEventHandler(object sender, ActivationLicenseProvider.ActivateCompletedEventArgs e);
 
         [System.Diagnostics.DebuggerStepThrough]
         [System.ComponentModel.DesignerCategory("code")]
@@ -14,7 +14,7 @@ namespace Licensing
         {
             private System.Threading.SendOrPostCallback activateOperationCompleted;
 
-            private ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG activateCompleted;
+            private ActivationLicenseProvider.ActivateCompletedEventHandler activateCompleted;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public ActivationServiceProxy(string url) : base()
@@ -22,17 +22,17 @@ namespace Licensing
                 this.Url = url;
             }
 
-            public event ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG ActivateCompleted
+            public event ActivationLicenseProvider.ActivateCompletedEventHandler ActivateCompleted
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 add
                 {
-                    activateCompleted = (ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG)System.Delegate.Combine(activateCompleted, value);
+                    activateCompleted = (ActivationLicenseProvider.ActivateCompletedEventHandler)System.Delegate.Combine(activateCompleted, value);
                 }
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 remove
                 {
-                    activateCompleted = (ActivationLicenseProvider.HGEMABMFHLKONCBGMGILHCICGBPLPFLFNCHG)System.Delegate.Remove(activateCompleted, value);
+                    activateCompleted = (ActivationLicenseProvider.ActivateCompletedEventHandler)System.Delegate.Remove(activateCompleted, value);
                 }
             }
 
@@ -86,7 +86,7 @@ namespace Licensing
                 base.CancelAsync(userState);
             }
 
-            static ActivationServiceProxy() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivationServiceProxy() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         } 
 
         [System.CodeDom.Compiler.GeneratedCode("wsdl", "2.0.50727.42")]
@@ -108,7 +108,7 @@ namespace Licensing
                 return (byte[])results[0];
             }
 
-            static ActivateCompletedEventArgs() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivateCompletedEventArgs() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
         private class TimerCheck {
@@ -133,8 +133,8 @@ namespace Licensing
 
             static TimerCheck()
             {
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
                 isRunning = false;
                 syncRoot = new object();
             }
@@ -180,8 +180,8 @@ namespace Licensing
 
             static SessionMonitor()
             {
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
             }
         }
 
@@ -200,7 +200,7 @@ namespace Licensing
                 Validate();
             }
 
-            static LicensedComponent() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static LicensedComponent() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
     }
 }

@@ -57,15 +57,15 @@ namespace Licensing
                 {
                     return;
                 }
-                string path = (string)Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(assembly);
+                string path = (string)Protection.SharedHelpers.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(assembly);
                 bool unchanged = path.Length > 0 && System.IO.File.GetLastWriteTime(path) <= System.Diagnostics.Process.GetCurrentProcess().StartTime;
                 ActivationLicenseProvider.RecordCheck(Counter, license, unchanged, "The program's files have been changed since it started.");
             }
 
             static AssemblyCheck()
             {
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
             }
         }
 
@@ -114,8 +114,8 @@ namespace Licensing
 
             static InstanceCheck()
             {
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
             }
         }
 
@@ -140,9 +140,9 @@ namespace Licensing
             /// A WCF channel that has faulted cannot be used again; it has to be aborted and a new
             /// one created from the factory kept beside it.
             /// </summary>
-            private hKbV0NIkrxmjDtgaD7cJbeLP channel;
+            private ILicenseSessionService channel;
             private ActivationLicenseProvider.LicenseData license;
-            private System.ServiceModel.ChannelFactory<hKbV0NIkrxmjDtgaD7cJbeLP> factory;
+            private System.ServiceModel.ChannelFactory<ILicenseSessionService> factory;
             /// <summary>
             /// NetTcpBinding, credential, address and server name are internal fields, so a new
             /// channel can be built with the same settings.
@@ -239,7 +239,7 @@ namespace Licensing
             /// the caller.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public NetworkSessionMonitor(ulong ticks, byte[] key, System.Guid clientId, int port, string sessionId, int interval, ActivationLicenseProvider.LicenseData license, hKbV0NIkrxmjDtgaD7cJbeLP channel, System.ServiceModel.ChannelFactory<hKbV0NIkrxmjDtgaD7cJbeLP> factory)
+            public NetworkSessionMonitor(ulong ticks, byte[] key, System.Guid clientId, int port, string sessionId, int interval, ActivationLicenseProvider.LicenseData license, ILicenseSessionService channel, System.ServiceModel.ChannelFactory<ILicenseSessionService> factory)
             {
                 this.ticks = ticks;
                 this.key = key;
@@ -372,8 +372,8 @@ namespace Licensing
 
             static NetworkSessionMonitor()
             {
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
                 // The dictionary is created here, after the two opening calls, so it exists before
                 // any static session method can run.
                 sessions = new System.Collections.Generic.Dictionary<string, ActivationLicenseProvider.NetworkSessionMonitor>();

@@ -26,7 +26,7 @@ namespace Licensing
             {
             }
 
-            static CheckCounter() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static CheckCounter() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
         private class IdleCheck
@@ -47,7 +47,7 @@ namespace Licensing
             {
             }
 
-            static IdleCheck() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static IdleCheck() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
         internal class ExpirationCheck
@@ -105,8 +105,8 @@ namespace Licensing
 
             static ExpirationCheck()
             {
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
             }
         }
 
@@ -157,8 +157,8 @@ namespace Licensing
 
             static IntegrityCheck()
             {
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
             }
         }
     }

@@ -45,7 +45,7 @@ namespace Licensing
                 Data = null;
             }
 
-            static ActivationLicense() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivationLicense() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
     }
 }

@@ -310,8 +310,8 @@ namespace Licensing
 
             static RsaKey()
             {
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
                 // Assigned after the two opening calls, so the prefix exists before any signing or
                 // verifying method can run.
                 DigestInfoPrefix = new byte[] {
@@ -331,7 +331,7 @@ namespace Licensing
             private uint[] data; 
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public BigNumber(BigNumber.IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG sign, uint len)
+            public BigNumber(BigNumber.Sign sign, uint len)
             {
                 data = new uint[len == 0 ? 1 : len];
                 length = (uint)data.Length;
@@ -457,7 +457,7 @@ namespace Licensing
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static BigNumber operator *(BigNumber a, BigNumber rv)
             {
-                BigNumber r = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, a.length + rv.length);
+                BigNumber r = new BigNumber(Sign.Positive, a.length + rv.length);
                 Kernel.Multiply(a.data, 0, a.length, rv.data, 0, rv.length, r.data, 0);
                 r.Normalize();
                 return r;
@@ -643,7 +643,7 @@ namespace Licensing
                 return new Reducer(modulus).Pow(this, exp);
             }
 
-            static BigNumber() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static BigNumber() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
 
             /// <summary>
             /// Built once per modulus; the constant derived from it is kept so repeated
@@ -673,7 +673,7 @@ namespace Licensing
                         rv.data[i] = 0;
                     rv.length = System.Math.Min(rv.length, k + 1);
                     rv.Normalize();
-                    BigNumber qm = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, k + 1);
+                    BigNumber qm = new BigNumber(Sign.Positive, k + 1);
                     Kernel.MultiplyMod2p32pmod(q.data, 0, (int)q.length, modulus.data, 0, (int)k, qm.data, 0, (int)(k + 1));
                     qm.Normalize();
                     if (rv < qm)
@@ -730,7 +730,7 @@ namespace Licensing
                     return result;
                 }
 
-                static Reducer() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                static Reducer() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
             }
 
             /// <summary>
@@ -838,7 +838,7 @@ namespace Licensing
                         throw new System.DivideByZeroException();
                     if (bi2.length == 1)
                         return DwordDivMod(bi1, bi2.data[0]);
-                    BigNumber q = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Zero, bi1.length), r = new BigNumber(0u);
+                    BigNumber q = new BigNumber(Sign.Zero, bi1.length), r = new BigNumber(0u);
                     for (int i = bi1.BitCount() - 1; i >= 0; i--)
                     {
                         r = LeftShift(r, 1);
@@ -857,7 +857,7 @@ namespace Licensing
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber LeftShift(BigNumber bi, int n) {
                     int words = n >> 5, bits = n & 31;
-                    BigNumber r = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, bi.length + (uint)words + 1);
+                    BigNumber r = new BigNumber(Sign.Positive, bi.length + (uint)words + 1);
                     for (int i = 0; i < bi.length; i++)
                     {
                         ulong v = (ulong)bi.data[i] << bits;
@@ -873,7 +873,7 @@ namespace Licensing
                     int words = n >> 5, bits = n & 31;
                     if (words >= bi.length)
                         return new BigNumber(0u);
-                    BigNumber r = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, bi.length - (uint)words);
+                    BigNumber r = new BigNumber(Sign.Positive, bi.length - (uint)words);
                     for (int i = 0; i < r.length; i++)
                     {
                         ulong v = bi.data[i + words] | (i + words + 1 < bi.length ? (ulong)bi.data[i + words + 1] << 32 : 0);
@@ -885,7 +885,7 @@ namespace Licensing
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
                 public static BigNumber MultiplyByDword(BigNumber n, uint f) {
-                    BigNumber r = new BigNumber(IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG.Positive, n.length + 1);
+                    BigNumber r = new BigNumber(Sign.Positive, n.length + 1);
                     Multiply(n.data, 0, n.length, new uint[] { f }, 0, 1, r.data, 0);
                     r.Normalize();
                     return r;
@@ -968,7 +968,7 @@ namespace Licensing
                 {
                 }
 
-                static Kernel() => Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                static Kernel() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
             }
         }
     }

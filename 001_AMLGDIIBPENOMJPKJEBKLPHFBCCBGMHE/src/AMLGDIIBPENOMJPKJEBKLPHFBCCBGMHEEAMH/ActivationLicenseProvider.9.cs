@@ -8,7 +8,7 @@ namespace Licensing
             /// The sign given to the BigNumber(sign, len) constructor; a BigNumber holds no sign of
             /// its own, so every value is read as unsigned.
             /// </summary>
-            internal enum IBJOADBDEJPPGNFECEBJKGNAHHHCFEKNOMCG
+            internal enum Sign
             {
                 Negative = -1,
                 Zero = 0,

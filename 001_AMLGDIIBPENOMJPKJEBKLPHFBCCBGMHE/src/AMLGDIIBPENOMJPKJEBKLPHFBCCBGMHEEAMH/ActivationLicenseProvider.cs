@@ -330,7 +330,7 @@ namespace Licensing
             if (value == null)
                 return null;
             byte[] plain = System.Text.Encoding.UTF8.GetBytes(value);
-            using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+            using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
                 return System.Convert.ToBase64String(cipher.CreateEncryptor(EncryptionKey, EncryptionVector).TransformFinalBlock(plain, 0, plain.Length));
         }
 
@@ -340,7 +340,7 @@ namespace Licensing
             if (value == null)
                 return null;
             byte[] encrypted = System.Convert.FromBase64String(value);
-            using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+            using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
                 return System.Text.Encoding.UTF8.GetString(cipher.CreateDecryptor(EncryptionKey, EncryptionVector).TransformFinalBlock(encrypted, 0, encrypted.Length));
         }
 
@@ -561,7 +561,7 @@ namespace Licensing
         /// previousLicense lets the new license be judged against the one already in effect.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ValidateOnline(byte[] request, byte[] key, byte[] signature, ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseData previousLicense, ref Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ result, bool silent)
+        internal static bool ValidateOnline(byte[] request, byte[] key, byte[] signature, ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseData previousLicense, ref Licensing.LicenseState result, bool silent)
         {
             string message;
             try
@@ -574,7 +574,7 @@ namespace Licensing
                 byte[] answer = new ActivationLicenseProvider.ActivationClient(ServiceAddress).Activate(question);
                 if (answer != null && license.Load(answer) && previousLicense != null && license.Text01 == previousLicense.Text01)
                 {
-                    result = Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Activated;
+                    result = Licensing.LicenseState.Activated;
                     return true;
                 }
                 message = "The activation service gave no valid licence for this licensee.";
@@ -587,7 +587,7 @@ namespace Licensing
             {
                 message = "The activation service can't be reached or failed: " + e.Message;
             }
-            result = Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused;
+            result = Licensing.LicenseState.Refused;
             licenseMessage = message;
             if (!silent)
                 ShowError(message);
@@ -610,16 +610,16 @@ namespace Licensing
         /// securityMode and credential are WCF settings for the channel to the server.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ValidateOnServer(byte[] request, byte[] key, ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseData previousLicense, ref Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ result, bool isService, bool silent, out string message, System.ServiceModel.SecurityMode securityMode, System.Net.NetworkCredential credential)
+        internal static bool ValidateOnServer(byte[] request, byte[] key, ActivationLicenseProvider.LicenseData license, ActivationLicenseProvider.LicenseData previousLicense, ref Licensing.LicenseState result, bool isService, bool silent, out string message, System.ServiceModel.SecurityMode securityMode, System.Net.NetworkCredential credential)
         {
             message = null;
-            System.ServiceModel.ChannelFactory<hKbV0NIkrxmjDtgaD7cJbeLP> factory = null;
+            System.ServiceModel.ChannelFactory<ILicenseSessionService> factory = null;
             try
             {
-                factory = new System.ServiceModel.ChannelFactory<hKbV0NIkrxmjDtgaD7cJbeLP>(new System.ServiceModel.NetTcpBinding(securityMode), SecondaryAddress);
+                factory = new System.ServiceModel.ChannelFactory<ILicenseSessionService>(new System.ServiceModel.NetTcpBinding(securityMode), SecondaryAddress);
                 if (credential != null)
                     factory.Credentials.Windows.ClientCredential = credential;
-                hKbV0NIkrxmjDtgaD7cJbeLP channel = factory.CreateChannel();
+                ILicenseSessionService channel = factory.CreateChannel();
                 System.Guid clientId = System.Guid.NewGuid();
                 string sessionId = channel.OpenSession(request, clientId);
                 if (sessionId == null)
@@ -628,7 +628,7 @@ namespace Licensing
                 var monitor = new ActivationLicenseProvider.NetworkSessionMonitor((ulong)System.DateTime.UtcNow.Ticks, key, clientId, factory.Endpoint.Address.Uri.Port, sessionId, interval, license, channel, factory);
                 ActivationLicenseProvider.NetworkSessionMonitor.AddSession(sessionId, monitor);
                 monitor.Start();
-                result = Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid;
+                result = Licensing.LicenseState.Valid;
                 return true;
             }
             catch (System.ServiceModel.FaultException e)
@@ -641,7 +641,7 @@ namespace Licensing
             }
             if (factory != null)
                 factory.Abort();
-            result = Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused;
+            result = Licensing.LicenseState.Refused;
             licenseMessage = message;
             if (!silent)
                 ShowError(message);
@@ -685,11 +685,11 @@ namespace Licensing
             // trial and demo from the state or Flag02 and Flag10. Refused and unknown states are not
             // valid; a usable licence that is neither trial nor demo counts as activated.
             ActivationLicenseProvider.LicenseData data = license ?? new ActivationLicenseProvider.LicenseData();
-            blocked = state == (int)Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Blocked || data.Flag11;
-            expired = state == (int)Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired || data.Flag03 && System.DateTime.Now > data.Date01;
-            trial = state == (int)Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Trial || data.Flag02;
-            demo = state == (int)Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Demo || data.Flag10;
-            valid = state >= (int)Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid && state < (int)Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused && !blocked && !expired;
+            blocked = state == (int)Licensing.LicenseState.Blocked || data.Flag11;
+            expired = state == (int)Licensing.LicenseState.Expired || data.Flag03 && System.DateTime.Now > data.Date01;
+            trial = state == (int)Licensing.LicenseState.Trial || data.Flag02;
+            demo = state == (int)Licensing.LicenseState.Demo || data.Flag10;
+            valid = state >= (int)Licensing.LicenseState.Valid && state < (int)Licensing.LicenseState.Refused && !blocked && !expired;
             activated = valid && !trial && !demo;
             return valid;
         }
@@ -841,7 +841,7 @@ namespace Licensing
                 if (data == null && !string.IsNullOrEmpty(licensePath))
                     data = ReadFileBytes(licensePath);
                 System.Reflection.Assembly entry = System.Reflection.Assembly.GetEntryAssembly();
-                string program = entry == null ? "" : (string)Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(entry);
+                string program = entry == null ? "" : (string)Protection.SharedHelpers.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(entry);
                 if (data == null)
                     data = ReadFileBytes(CombinePath(program == "" ? System.AppDomain.CurrentDomain.BaseDirectory : System.IO.Path.GetDirectoryName(program), fileName));
                 if (data == null)
@@ -857,7 +857,7 @@ namespace Licensing
             }
 
             ActivationLicenseProvider.LicenseData license = new ActivationLicenseProvider.LicenseData();
-            Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ result = Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid;
+            Licensing.LicenseState result = Licensing.LicenseState.Valid;
             bool activated = false;
             int daysLeft = 0;
             string message = null;
@@ -871,7 +871,7 @@ namespace Licensing
                 {
                     if (!EvaluateState((int)result, license, ref activated, ref isDemo, ref isBlocked, ref isExpired, ref isLicenseValid, ref isTrial))
                         message = isBlocked ? "The licence is blocked." : "The licence has expired.";
-                    result = isBlocked ? Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Blocked : isExpired ? Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired : isTrial ? Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Trial : isDemo ? Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Demo : Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Valid;
+                    result = isBlocked ? Licensing.LicenseState.Blocked : isExpired ? Licensing.LicenseState.Expired : isTrial ? Licensing.LicenseState.Trial : isDemo ? Licensing.LicenseState.Demo : Licensing.LicenseState.Valid;
                 }
                 string machineId = GetMachineId();
                 if (message == null && checkHardware && license.Flag01 && (string.IsNullOrEmpty(license.Text02) || license.Text02 != machineId && license.Text02 != GetLegacyMachineId()))
@@ -901,7 +901,7 @@ namespace Licensing
                         }
                     }
                     if (message != null)
-                        result = Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired;
+                        result = Licensing.LicenseState.Expired;
                 }
                 if (message == null && license.Flag04 && !ValidateOnline(data, EncryptionKey, null, new ActivationLicenseProvider.LicenseData(), license, ref result, true))
                     message = "The licence was not activated online.";
@@ -909,7 +909,7 @@ namespace Licensing
                 if (message == null && checkNetwork && license.Flag05 && !ValidateOnServer(data, EncryptionKey, license, CurrentLicense, ref result, isService, true, out serverMessage, System.ServiceModel.SecurityMode.None, null))
                     message = serverMessage;
             }
-            ActivationState = (int)(message != null && result < Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Expired ? Licensing.MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ.Refused : result);
+            ActivationState = (int)(message != null && result < Licensing.LicenseState.Expired ? Licensing.LicenseState.Refused : result);
             if (message == null)
             {
                 cachedResponse = data;
@@ -1144,7 +1144,7 @@ namespace Licensing
         {
             try
             {
-                return System.IO.File.Exists(path) ? Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(path) : null;
+                return System.IO.File.Exists(path) ? Protection.SharedHelpers.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(path) : null;
             }
             catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
             {
@@ -1427,50 +1427,50 @@ namespace Licensing
                 // These two calls open this static constructor, as they open most static
                 // constructors in this class, so they finish before any NameNN is assigned or
                 // read.
-                Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
                 // Each name is looked up by a numeric id; the ids must stay exactly as written,
                 // since changing one yields a different string.
-                Name01 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52052);
-                Name02 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52056);
-                Name03 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52060);
-                Name04 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52064);
-                Name05 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52068);
-                Name06 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52072);
-                Name07 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52076);
-                Name08 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52080);
-                Name09 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52084);
-                Name10 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52088);
-                Name11 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52092);
-                Name12 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52096);
-                Name13 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52100);
-                Name14 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52104);
-                Name15 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52108);
-                Name16 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52112);
-                Name17 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52116);
-                Name18 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52120);
-                Name19 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52124);
-                Name20 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52128);
-                Name21 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52132);
-                Name22 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52136);
-                Name23 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52140);
-                Name24 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52144);
-                Name25 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52148);
-                Name26 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52152);
-                Name27 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9624);
-                Name28 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52156);
-                Name29 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(15912);
-                Name30 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(43668);
-                Name31 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52160);
-                Name32 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9076);
-                Name33 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52164);
-                Name34 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52168);
-                Name35 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(30276);
-                Name36 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9048);
-                Name37 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9056);
-                Name38 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(34124);
-                Name39 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52172);
-                Name40 = Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(2276);
+                Name01 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52052);
+                Name02 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52056);
+                Name03 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52060);
+                Name04 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52064);
+                Name05 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52068);
+                Name06 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52072);
+                Name07 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52076);
+                Name08 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52080);
+                Name09 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52084);
+                Name10 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52088);
+                Name11 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52092);
+                Name12 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52096);
+                Name13 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52100);
+                Name14 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52104);
+                Name15 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52108);
+                Name16 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52112);
+                Name17 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52116);
+                Name18 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52120);
+                Name19 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52124);
+                Name20 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52128);
+                Name21 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52132);
+                Name22 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52136);
+                Name23 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52140);
+                Name24 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52144);
+                Name25 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52148);
+                Name26 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52152);
+                Name27 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9624);
+                Name28 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52156);
+                Name29 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(15912);
+                Name30 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(43668);
+                Name31 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52160);
+                Name32 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9076);
+                Name33 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52164);
+                Name34 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52168);
+                Name35 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(30276);
+                Name36 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9048);
+                Name37 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9056);
+                Name38 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(34124);
+                Name39 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52172);
+                Name40 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(2276);
             }
         }
     }

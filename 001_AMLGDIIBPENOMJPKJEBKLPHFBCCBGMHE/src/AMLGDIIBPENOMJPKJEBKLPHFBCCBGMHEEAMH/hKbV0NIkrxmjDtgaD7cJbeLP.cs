@@ -1,11 +1,12 @@
 /*
  * The WCF service contract of the network licence server, as NetworkSessionMonitor's channel and
- * factory use it; it holds only the operations that the session code calls.
+ * factory use it; it holds only the operations that the session code calls. Name keeps the
+ * contract name that the server knows it by.
  */
 namespace Licensing
 {
-    [System.ServiceModel.ServiceContract]
-    internal interface hKbV0NIkrxmjDtgaD7cJbeLP
+    [System.ServiceModel.ServiceContract(Name = "hKbV0NIkrxmjDtgaD7cJbeLP")]
+    internal interface ILicenseSessionService
     {
         /// <summary>
         /// Opens a session for the licence request and returns its id; a refusal comes back as a

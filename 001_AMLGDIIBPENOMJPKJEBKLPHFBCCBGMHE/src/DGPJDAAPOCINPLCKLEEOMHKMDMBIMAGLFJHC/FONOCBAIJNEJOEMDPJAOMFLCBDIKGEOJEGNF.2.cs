@@ -6,7 +6,7 @@ namespace Protection
 {
     using System.Security.Cryptography;
 
-    partial class FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF
+    partial class SharedHelpers
     {
         /// <summary>
         /// The shared setup that opens every static constructor; nothing is hidden in this source

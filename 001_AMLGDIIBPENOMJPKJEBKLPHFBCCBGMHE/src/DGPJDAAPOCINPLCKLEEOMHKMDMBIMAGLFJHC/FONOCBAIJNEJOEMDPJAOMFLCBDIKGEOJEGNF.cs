@@ -20,7 +20,7 @@ namespace Protection
     using System.Security.Cryptography;
     using System.Text;
 
-    partial class FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF
+    partial class SharedHelpers
     {
 
         #region ROOT生成類加密/解密
@@ -319,9 +319,9 @@ namespace Protection
         /// An attribute class whose constructor accepts any object and ignores it. Its static
         /// constructor runs the shared setup routine first.
         /// </summary>
-        internal class GIHDCPHPPCADAPINGMDJGPCPDMEOEIHKHNEB : Attribute
+        internal class MarkerAttribute : Attribute
         {
-            static GIHDCPHPPCADAPINGMDJGPCPDMEOEIHKHNEB()
+            static MarkerAttribute()
             {
                 JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
             }
@@ -332,8 +332,8 @@ namespace Protection
             /// argument.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            [GIHDCPHPPCADAPINGMDJGPCPDMEOEIHKHNEB(typeof(CFDKIKCCANLGMKDCCNOPALKMIDGBAFAHEMJF<object>[]))]
-            public GIHDCPHPPCADAPINGMDJGPCPDMEOEIHKHNEB(object value)
+            [MarkerAttribute(typeof(Placeholder<object>[]))]
+            public MarkerAttribute(object value)
             {
             }
 
@@ -341,15 +341,15 @@ namespace Protection
             /// An empty nested generic class. Its static constructor runs the shared setup once for
             /// each closed type T that is used.
             /// </summary>
-            internal class CFDKIKCCANLGMKDCCNOPALKMIDGBAFAHEMJF<T>
+            internal class Placeholder<T>
             {
-                static CFDKIKCCANLGMKDCCNOPALKMIDGBAFAHEMJF()
+                static Placeholder()
                 {
                     JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]
-                public CFDKIKCCANLGMKDCCNOPALKMIDGBAFAHEMJF()
+                public Placeholder()
                 {
                 }
             }

@@ -5,7 +5,7 @@
  */
 namespace Licensing
 {
-    internal enum MIKCGMKIJIDHFNEMLMFNAPELLCPPBKOEOFOJ
+    internal enum LicenseState
     {
         Valid = 0,
         Activated = 1,

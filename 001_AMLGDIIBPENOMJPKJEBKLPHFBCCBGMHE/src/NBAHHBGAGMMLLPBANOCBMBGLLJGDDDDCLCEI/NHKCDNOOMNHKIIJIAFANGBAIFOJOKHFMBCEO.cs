@@ -7,17 +7,17 @@ namespace Protection
 {
     using System;
     using System.Security.Cryptography;
-    using static Protection.FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF;
+    using static Protection.SharedHelpers;
 
-    internal class NHKCDNOOMNHKIIJIAFANGBAIFOJOKHFMBCEO {
+    internal class TokenResolver {
         internal static ModuleHandle hiBtWFfZP;
 
-        static NHKCDNOOMNHKIIJIAFANGBAIFOJOKHFMBCEO()
+        static TokenResolver()
         {
             JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
             // Only the first module is used, so a token from any other module of the assembly will
             // not resolve here.
-            hiBtWFfZP = typeof(NHKCDNOOMNHKIIJIAFANGBAIFOJOKHFMBCEO).Assembly.GetModules()[0].ModuleHandle;
+            hiBtWFfZP = typeof(TokenResolver).Assembly.GetModules()[0].ModuleHandle;
         }
 
         internal static RuntimeTypeHandle e53w34m968awCm9P85taUZe(int token)

@@ -13,13 +13,13 @@ namespace Protection
 
     using DevExpress.XtraCharts;
 
-    class MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK
+    class SetupHooks
     {
         static bool initialized;
 
-        static MJKFDPDKEOHLDIGNFLMIMGMFJMCIFJLPCHNK()
+        static SetupHooks()
         {
-            FONOCBAIJNEJOEMDPJAOMFLCBDIKGEOJEGNF.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
         }
 
         internal static void SLV0fFIsptsZtjvFft17()
