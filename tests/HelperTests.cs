@@ -22,17 +22,17 @@ public class HelperTests
     {
         Type type = typeof(ActivationLicenseProvider);
         FieldInfo field = type.GetField("SyncRoot", BindingFlags.NonPublic | BindingFlags.Static);
-        Assert.Equal(type.TypeHandle, TokenResolver.e53w34m968awCm9P85taUZe(type.MetadataToken));
-        Assert.Equal(field.FieldHandle, TokenResolver.q3oMVe54wE47w4v68C7s2I(field.MetadataToken));
+        Assert.Equal(type.TypeHandle, TokenResolver.ResolveTypeHandle(type.MetadataToken));
+        Assert.Equal(field.FieldHandle, TokenResolver.ResolveFieldHandle(field.MetadataToken));
     }
 
     [Fact]
     public void AssemblyPathAndBytesAreThoseOfThisAssembly()
     {
         Assembly assembly = typeof(ActivationLicenseProvider).Assembly;
-        string path = (string)SharedHelpers.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(assembly);
+        string path = (string)SharedHelpers.GetAssemblyPath(assembly);
         Assert.Equal(Path.GetFullPath(assembly.Location), Path.GetFullPath(path));
-        Assert.Equal(File.ReadAllBytes(path), SharedHelpers.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(path));
+        Assert.Equal(File.ReadAllBytes(path), SharedHelpers.ReadAllBytes(path));
     }
 
     [Fact]

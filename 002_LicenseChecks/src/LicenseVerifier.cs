@@ -1,7 +1,7 @@
 /*
- * Decrypts an embedded resource once and caches it in DfZ6H8A1W, and fills TUn1PbMML once from the
- * assembly. Both caches then persist across calls. Each call reads a four-byte index from the
- * decrypted data at offset e and reports whether TUn1PbMML holds 128 at that index.
+ * Decrypts an embedded resource once and caches it in decryptedResource, and fills assemblyBytes
+ * once from the assembly. Both caches then persist across calls. Each call reads a four-byte index
+ * from the decrypted data at offset and reports whether assemblyBytes holds 128 at that index.
  */
 using System;
 using System.IO;
@@ -13,11 +13,11 @@ namespace LicenseChecks
     internal partial class LicenseVerifier
     {
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static bool VerifyEmbeddedLicense(int e)
+        internal static bool VerifyEmbeddedLicense(int offset)
         {
             // A zero-length array means the data has not been decrypted yet, so later calls skip
             // this block. The field must start as a non-null array.
-            if (DfZ6H8A1W.Length == 0)
+            if (decryptedResource.Length == 0)
             {
                 Assembly executingAssembly = typeof(LicenseVerifier).Assembly;
                 BinaryReader binaryReader = new BinaryReader(executingAssembly.GetManifestResourceStream("77006cb0-bbf3-4ec8-bc4f-e352e1a0b184"));
@@ -38,7 +38,7 @@ namespace LicenseChecks
                     }
                 }
 
-                SymmetricAlgorithm symmetricAlgorithm = Protection.SharedHelpers.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN();
+                SymmetricAlgorithm symmetricAlgorithm = Protection.SharedHelpers.CreateCipher();
                 symmetricAlgorithm.Mode = CipherMode.CBC;
                 ICryptoTransform transform = symmetricAlgorithm.CreateDecryptor(key, iv);
                 MemoryStream memoryStream = new MemoryStream();
@@ -47,28 +47,28 @@ namespace LicenseChecks
                 // Processes the last block and its padding; without this call the final block
                 // would be missing from the output.
                 cryptoStream.FlushFinalBlock();
-                DfZ6H8A1W = memoryStream.ToArray();
+                decryptedResource = memoryStream.ToArray();
                 memoryStream.Close();
                 cryptoStream.Close();
                 binaryReader.Close();
             }
 
-            if (TUn1PbMML.Length == 0)
+            if (assemblyBytes.Length == 0)
             {
-                object tokenValue = Protection.SharedHelpers.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(typeof(LicenseVerifier).Assembly);
-                TUn1PbMML = Protection.SharedHelpers.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(tokenValue.ToString());
+                object assemblyPath = Protection.SharedHelpers.GetAssemblyPath(typeof(LicenseVerifier).Assembly);
+                assemblyBytes = Protection.SharedHelpers.ReadAllBytes(assemblyPath.ToString());
             }
 
             int index = 0;
             try
             {
                 byte[] bytes = new byte[4];
-                bytes[0] = DfZ6H8A1W[e];
-                bytes[1] = DfZ6H8A1W[e + 1];
-                bytes[2] = DfZ6H8A1W[e + 2];
-                bytes[3] = DfZ6H8A1W[e + 3];
+                bytes[0] = decryptedResource[offset];
+                bytes[1] = decryptedResource[offset + 1];
+                bytes[2] = decryptedResource[offset + 2];
+                bytes[3] = decryptedResource[offset + 3];
                 // Uses the machine's byte order, so on a little-endian machine bytes 05 00 00 00
-                // give index 5. If e is out of range, the catch leaves index at 0.
+                // give index 5. If offset is out of range, the catch leaves index at 0.
                 index = BitConverter.ToInt32(bytes, 0);
             }
             catch
@@ -79,7 +79,7 @@ namespace LicenseChecks
             {
                 // An index out of range is caught and the method falls through to false. Only the
                 // exact value 128 returns true.
-                if (TUn1PbMML[index] == 128)
+                if (assemblyBytes[index] == 128)
                 {
                     return true;
                 }

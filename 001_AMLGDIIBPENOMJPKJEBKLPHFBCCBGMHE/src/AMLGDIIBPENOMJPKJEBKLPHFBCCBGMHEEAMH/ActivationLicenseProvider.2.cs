@@ -59,7 +59,7 @@ namespace Licensing
                 try
                 {
                     byte[] encrypted = System.Convert.FromBase64String(System.IO.File.ReadAllText(path));
-                    using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+                    using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.CreateCipher())
                         Parse(System.Text.Encoding.UTF8.GetString(cipher.CreateDecryptor(key, signature).TransformFinalBlock(encrypted, 0, encrypted.Length)));
                     return true;
                 }
@@ -110,7 +110,7 @@ namespace Licensing
                     if (line.IndexOf('=') > 0 && typeof(LicenseInfo).GetField(line.Substring(0, line.IndexOf('=')), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) == null)
                         text.Append(line).Append('\n');
                 byte[] plain = System.Text.Encoding.UTF8.GetBytes(text.ToString());
-                using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+                using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.CreateCipher())
                     return System.Convert.ToBase64String(cipher.CreateEncryptor(key, signature).TransformFinalBlock(plain, 0, plain.Length));
             }
 
@@ -150,7 +150,7 @@ namespace Licensing
                         field.SetValue(this, field.GetValue(other));
             }
 
-            static LicenseInfo() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static LicenseInfo() => Protection.SharedHelpers.RunSharedSetup();
         }
 
         /// <summary>
@@ -375,8 +375,8 @@ namespace Licensing
             /// </summary>
             static LicenseData()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -86,7 +86,7 @@ namespace Licensing
                 base.CancelAsync(userState);
             }
 
-            static ActivationServiceProxy() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivationServiceProxy() => Protection.SharedHelpers.RunSharedSetup();
         } 
 
         [System.CodeDom.Compiler.GeneratedCode("wsdl", "2.0.50727.42")]
@@ -108,7 +108,7 @@ namespace Licensing
                 return (byte[])results[0];
             }
 
-            static ActivateCompletedEventArgs() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivateCompletedEventArgs() => Protection.SharedHelpers.RunSharedSetup();
         }
 
         private class TimerCheck {
@@ -133,8 +133,8 @@ namespace Licensing
 
             static TimerCheck()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
                 isRunning = false;
                 syncRoot = new object();
             }
@@ -180,8 +180,8 @@ namespace Licensing
 
             static SessionMonitor()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
             }
         }
 
@@ -200,7 +200,7 @@ namespace Licensing
                 Validate();
             }
 
-            static LicensedComponent() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static LicensedComponent() => Protection.SharedHelpers.RunSharedSetup();
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Licensing
                 return ((ActivationLicenseProvider.ActivationServiceProxy)service).Activate(license);
             }
 
-            static ActivationClient() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivationClient() => Protection.SharedHelpers.RunSharedSetup();
         }
 
         [System.Runtime.InteropServices.StructLayoutAttribute(System.Runtime.InteropServices.LayoutKind.Sequential)]
@@ -77,7 +77,7 @@ namespace Licensing
             public int LeaseObtained; 
             public int LeaseExpires;
 
-            static AdapterInfo() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static AdapterInfo() => Protection.SharedHelpers.RunSharedSetup();
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Licensing
             public ActivationLicenseProvider.IpAddressText IpMask; 
             public int Context;
 
-            static IpAddressString() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static IpAddressString() => Protection.SharedHelpers.RunSharedSetup();
         }
 
         internal struct IpAddressText
@@ -99,7 +99,7 @@ namespace Licensing
             [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 16)]
             public string Value;
 
-            static IpAddressText() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static IpAddressText() => Protection.SharedHelpers.RunSharedSetup();
         }
     }
 }

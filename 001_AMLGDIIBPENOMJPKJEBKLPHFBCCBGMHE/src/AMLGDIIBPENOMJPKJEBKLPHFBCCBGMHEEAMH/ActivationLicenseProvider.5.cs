@@ -57,15 +57,15 @@ namespace Licensing
                 {
                     return;
                 }
-                string path = (string)Protection.SharedHelpers.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(assembly);
+                string path = (string)Protection.SharedHelpers.GetAssemblyPath(assembly);
                 bool unchanged = path.Length > 0 && System.IO.File.GetLastWriteTime(path) <= System.Diagnostics.Process.GetCurrentProcess().StartTime;
                 ActivationLicenseProvider.RecordCheck(Counter, license, unchanged, "The program's files have been changed since it started.");
             }
 
             static AssemblyCheck()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
             }
         }
 
@@ -114,8 +114,8 @@ namespace Licensing
 
             static InstanceCheck()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
             }
         }
 
@@ -372,8 +372,8 @@ namespace Licensing
 
             static NetworkSessionMonitor()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
                 // The dictionary is created here, after the two opening calls, so it exists before
                 // any static session method can run.
                 sessions = new System.Collections.Generic.Dictionary<string, ActivationLicenseProvider.NetworkSessionMonitor>();

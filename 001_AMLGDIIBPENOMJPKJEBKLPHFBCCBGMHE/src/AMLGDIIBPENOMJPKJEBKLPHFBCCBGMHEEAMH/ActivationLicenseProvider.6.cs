@@ -26,7 +26,7 @@ namespace Licensing
             {
             }
 
-            static CheckCounter() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static CheckCounter() => Protection.SharedHelpers.RunSharedSetup();
         }
 
         private class IdleCheck
@@ -47,7 +47,7 @@ namespace Licensing
             {
             }
 
-            static IdleCheck() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static IdleCheck() => Protection.SharedHelpers.RunSharedSetup();
         }
 
         internal class ExpirationCheck
@@ -105,8 +105,8 @@ namespace Licensing
 
             static ExpirationCheck()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
             }
         }
 
@@ -157,8 +157,8 @@ namespace Licensing
 
             static IntegrityCheck()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
             }
         }
     }

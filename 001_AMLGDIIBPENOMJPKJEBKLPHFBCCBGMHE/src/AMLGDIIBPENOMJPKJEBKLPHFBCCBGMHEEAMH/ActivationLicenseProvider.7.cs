@@ -45,7 +45,7 @@ namespace Licensing
                 Data = null;
             }
 
-            static ActivationLicense() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static ActivationLicense() => Protection.SharedHelpers.RunSharedSetup();
         }
     }
 }

@@ -310,8 +310,8 @@ namespace Licensing
 
             static RsaKey()
             {
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
                 // Assigned after the two opening calls, so the prefix exists before any signing or
                 // verifying method can run.
                 DigestInfoPrefix = new byte[] {
@@ -643,7 +643,7 @@ namespace Licensing
                 return new Reducer(modulus).Pow(this, exp);
             }
 
-            static BigNumber() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            static BigNumber() => Protection.SharedHelpers.RunSharedSetup();
 
             /// <summary>
             /// Built once per modulus; the constant derived from it is kept so repeated
@@ -730,7 +730,7 @@ namespace Licensing
                     return result;
                 }
 
-                static Reducer() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                static Reducer() => Protection.SharedHelpers.RunSharedSetup();
             }
 
             /// <summary>
@@ -968,7 +968,7 @@ namespace Licensing
                 {
                 }
 
-                static Kernel() => Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                static Kernel() => Protection.SharedHelpers.RunSharedSetup();
             }
         }
     }

@@ -330,7 +330,7 @@ namespace Licensing
             if (value == null)
                 return null;
             byte[] plain = System.Text.Encoding.UTF8.GetBytes(value);
-            using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+            using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.CreateCipher())
                 return System.Convert.ToBase64String(cipher.CreateEncryptor(EncryptionKey, EncryptionVector).TransformFinalBlock(plain, 0, plain.Length));
         }
 
@@ -340,7 +340,7 @@ namespace Licensing
             if (value == null)
                 return null;
             byte[] encrypted = System.Convert.FromBase64String(value);
-            using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN())
+            using (System.Security.Cryptography.SymmetricAlgorithm cipher = Protection.SharedHelpers.CreateCipher())
                 return System.Text.Encoding.UTF8.GetString(cipher.CreateDecryptor(EncryptionKey, EncryptionVector).TransformFinalBlock(encrypted, 0, encrypted.Length));
         }
 
@@ -841,7 +841,7 @@ namespace Licensing
                 if (data == null && !string.IsNullOrEmpty(licensePath))
                     data = ReadFileBytes(licensePath);
                 System.Reflection.Assembly entry = System.Reflection.Assembly.GetEntryAssembly();
-                string program = entry == null ? "" : (string)Protection.SharedHelpers.LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(entry);
+                string program = entry == null ? "" : (string)Protection.SharedHelpers.GetAssemblyPath(entry);
                 if (data == null)
                     data = ReadFileBytes(CombinePath(program == "" ? System.AppDomain.CurrentDomain.BaseDirectory : System.IO.Path.GetDirectoryName(program), fileName));
                 if (data == null)
@@ -1144,7 +1144,7 @@ namespace Licensing
         {
             try
             {
-                return System.IO.File.Exists(path) ? Protection.SharedHelpers.GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(path) : null;
+                return System.IO.File.Exists(path) ? Protection.SharedHelpers.ReadAllBytes(path) : null;
             }
             catch (System.Exception e) when (e is System.IO.IOException || e is System.UnauthorizedAccessException)
             {
@@ -1427,50 +1427,50 @@ namespace Licensing
                 // These two calls open this static constructor, as they open most static
                 // constructors in this class, so they finish before any NameNN is assigned or
                 // read.
-                Protection.SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
-                Protection.SetupHooks.SLV0fFIsptsZtjvFft17();
+                Protection.SharedHelpers.RunSharedSetup();
+                Protection.SetupHooks.TriggerSetup();
                 // Each name is looked up by a numeric id; the ids must stay exactly as written,
                 // since changing one yields a different string.
-                Name01 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52052);
-                Name02 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52056);
-                Name03 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52060);
-                Name04 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52064);
-                Name05 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52068);
-                Name06 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52072);
-                Name07 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52076);
-                Name08 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52080);
-                Name09 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52084);
-                Name10 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52088);
-                Name11 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52092);
-                Name12 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52096);
-                Name13 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52100);
-                Name14 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52104);
-                Name15 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52108);
-                Name16 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52112);
-                Name17 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52116);
-                Name18 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52120);
-                Name19 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52124);
-                Name20 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52128);
-                Name21 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52132);
-                Name22 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52136);
-                Name23 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52140);
-                Name24 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52144);
-                Name25 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52148);
-                Name26 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52152);
-                Name27 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9624);
-                Name28 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52156);
-                Name29 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(15912);
-                Name30 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(43668);
-                Name31 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52160);
-                Name32 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9076);
-                Name33 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52164);
-                Name34 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52168);
-                Name35 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(30276);
-                Name36 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9048);
-                Name37 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(9056);
-                Name38 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(34124);
-                Name39 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(52172);
-                Name40 = Protection.SharedHelpers.IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(2276);
+                Name01 = Protection.SharedHelpers.GetHiddenString(52052);
+                Name02 = Protection.SharedHelpers.GetHiddenString(52056);
+                Name03 = Protection.SharedHelpers.GetHiddenString(52060);
+                Name04 = Protection.SharedHelpers.GetHiddenString(52064);
+                Name05 = Protection.SharedHelpers.GetHiddenString(52068);
+                Name06 = Protection.SharedHelpers.GetHiddenString(52072);
+                Name07 = Protection.SharedHelpers.GetHiddenString(52076);
+                Name08 = Protection.SharedHelpers.GetHiddenString(52080);
+                Name09 = Protection.SharedHelpers.GetHiddenString(52084);
+                Name10 = Protection.SharedHelpers.GetHiddenString(52088);
+                Name11 = Protection.SharedHelpers.GetHiddenString(52092);
+                Name12 = Protection.SharedHelpers.GetHiddenString(52096);
+                Name13 = Protection.SharedHelpers.GetHiddenString(52100);
+                Name14 = Protection.SharedHelpers.GetHiddenString(52104);
+                Name15 = Protection.SharedHelpers.GetHiddenString(52108);
+                Name16 = Protection.SharedHelpers.GetHiddenString(52112);
+                Name17 = Protection.SharedHelpers.GetHiddenString(52116);
+                Name18 = Protection.SharedHelpers.GetHiddenString(52120);
+                Name19 = Protection.SharedHelpers.GetHiddenString(52124);
+                Name20 = Protection.SharedHelpers.GetHiddenString(52128);
+                Name21 = Protection.SharedHelpers.GetHiddenString(52132);
+                Name22 = Protection.SharedHelpers.GetHiddenString(52136);
+                Name23 = Protection.SharedHelpers.GetHiddenString(52140);
+                Name24 = Protection.SharedHelpers.GetHiddenString(52144);
+                Name25 = Protection.SharedHelpers.GetHiddenString(52148);
+                Name26 = Protection.SharedHelpers.GetHiddenString(52152);
+                Name27 = Protection.SharedHelpers.GetHiddenString(9624);
+                Name28 = Protection.SharedHelpers.GetHiddenString(52156);
+                Name29 = Protection.SharedHelpers.GetHiddenString(15912);
+                Name30 = Protection.SharedHelpers.GetHiddenString(43668);
+                Name31 = Protection.SharedHelpers.GetHiddenString(52160);
+                Name32 = Protection.SharedHelpers.GetHiddenString(9076);
+                Name33 = Protection.SharedHelpers.GetHiddenString(52164);
+                Name34 = Protection.SharedHelpers.GetHiddenString(52168);
+                Name35 = Protection.SharedHelpers.GetHiddenString(30276);
+                Name36 = Protection.SharedHelpers.GetHiddenString(9048);
+                Name37 = Protection.SharedHelpers.GetHiddenString(9056);
+                Name38 = Protection.SharedHelpers.GetHiddenString(34124);
+                Name39 = Protection.SharedHelpers.GetHiddenString(52172);
+                Name40 = Protection.SharedHelpers.GetHiddenString(2276);
             }
         }
     }

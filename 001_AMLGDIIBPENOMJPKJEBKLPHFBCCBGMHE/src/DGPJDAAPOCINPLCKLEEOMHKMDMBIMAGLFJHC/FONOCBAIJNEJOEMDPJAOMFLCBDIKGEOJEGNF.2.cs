@@ -12,7 +12,7 @@ namespace Protection
         /// The shared setup that opens every static constructor; nothing is hidden in this source
         /// for it to restore, so it has nothing to do.
         /// </summary>
-        internal static void JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI()
+        internal static void RunSharedSetup()
         {
         }
 
@@ -20,7 +20,7 @@ namespace Protection
         /// Looks up one of the protected build's hidden strings by id. They are not part of this
         /// source, so every id gives null.
         /// </summary>
-        internal static string IJFHAGAAMPPIGPGEIMIBDKGCDPDHHFBMKHHM(int id)
+        internal static string GetHiddenString(int id)
         {
             return null;
         }
@@ -29,7 +29,7 @@ namespace Protection
         /// The symmetric cipher of the encrypt and decrypt helpers: AES with a 256-bit key and a
         /// 128-bit block in CBC mode.
         /// </summary>
-        internal static SymmetricAlgorithm FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN()
+        internal static SymmetricAlgorithm CreateCipher()
         {
             SymmetricAlgorithm aes = Aes.Create();
             aes.KeySize = 256;
@@ -41,7 +41,7 @@ namespace Protection
         /// <summary>
         /// A 16-byte IV derived from the key's bytes: their MD5 digest.
         /// </summary>
-        internal static byte[] CIGLKHFPPMNKFJKHCPAFKAHIENCHIPICHNIJ(byte[] keyBytes)
+        internal static byte[] DeriveIV(byte[] keyBytes)
         {
             using (MD5 md5 = MD5.Create())
             {

@@ -3,7 +3,7 @@
  * symmetric cipher, one decrypting raw bytes and one encrypting text to Base64. One finds an
  * assembly's file path by trying several sources in turn. The rest are stubs that return null,
  * fixed bytes or fixed booleans, plus a marker attribute whose static constructor, like those in
- * the other classes, calls JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI.
+ * the other classes, calls RunSharedSetup.
  */
 namespace Protection
 {
@@ -29,7 +29,7 @@ namespace Protection
         /// Reads the whole file into a buffer the size of the file. The read-only open with
         /// FileShare.Read lets other readers keep the file open at the same time.
         /// </summary>
-        internal static byte[] GAGOMOHOJEGIBHLCPMFLFLDHJODHHANHBMEG(string filePath)
+        internal static byte[] ReadAllBytes(string filePath)
         {
             using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
@@ -57,14 +57,14 @@ namespace Protection
 
         /// <summary>
         /// Decrypts raw cipher bytes, not Base64 text, with the algorithm from
-        /// FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN, and returns the plain bytes.
+        /// CreateCipher, and returns the plain bytes.
         /// </summary>
-        static byte[] BLMOLMAGNGMMNGIIDFJJNIAGIAADEIAFMHIE(byte[] createEncryptedDataByteBase64)
+        static byte[] DecryptBytes(byte[] encryptedBytes)
         {
 
             MemoryStream ms = new MemoryStream();
 
-            SymmetricAlgorithm sma = FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN();
+            SymmetricAlgorithm sma = CreateCipher();
 
             // The key is 32 bytes and the IV 16 bytes. The algorithm must accept these sizes, or
             // setting them throws.
@@ -74,7 +74,7 @@ namespace Protection
             CryptoStream decStream = new CryptoStream(ms,
                sma.CreateDecryptor(),
                CryptoStreamMode.Write);
-            decStream.Write(createEncryptedDataByteBase64, 0,createEncryptedDataByteBase64.Length);
+            decStream.Write(encryptedBytes, 0,encryptedBytes.Length);
             // Closing the stream flushes the final block into ms. Without it the last block would
             // be missing from the result.
             decStream.Close();
@@ -200,22 +200,22 @@ namespace Protection
         #endregion
 
         //用來取得 檔案位址
-        internal static object LDNHBMABDKNBNCMLGLKOBGAKLPPCOIPEMIPO(object Assembly1)
+        internal static object GetAssemblyPath(object assembly)
         {
 
             // Each attempt sits in its own try block, so an exception from one source, such as a
             // cast failure or a null CodeBase, moves on to the next one.
             try
             {
-                if (File.Exists(((System.Reflection.Assembly)Assembly1).Location))
-                    return ((System.Reflection.Assembly)Assembly1).Location;
+                if (File.Exists(((System.Reflection.Assembly)assembly).Location))
+                    return ((System.Reflection.Assembly)assembly).Location;
             }
             catch { }
 
             try
             {
-                if (File.Exists(((System.Reflection.Assembly)Assembly1).GetName().CodeBase.ToString().Replace(@"file:///", "")))
-                    return ((System.Reflection.Assembly)Assembly1).GetName().CodeBase.ToString().Replace(@"file:///", "");
+                if (File.Exists(((System.Reflection.Assembly)assembly).GetName().CodeBase.ToString().Replace(@"file:///", "")))
+                    return ((System.Reflection.Assembly)assembly).GetName().CodeBase.ToString().Replace(@"file:///", "");
             }
             catch { }
 
@@ -223,8 +223,8 @@ namespace Protection
             {
                 // Reads a property named Location through reflection, so an object that is not an
                 // Assembly but has such a property can still give a path.
-                if (File.Exists(Assembly1.GetType().GetProperty("Location").GetValue(Assembly1, null).ToString()))
-                    return Assembly1.GetType().GetProperty("Location").GetValue(Assembly1, null).ToString();
+                if (File.Exists(assembly.GetType().GetProperty("Location").GetValue(assembly, null).ToString()))
+                    return assembly.GetType().GetProperty("Location").GetValue(assembly, null).ToString();
             }
             catch { }
 
@@ -237,22 +237,22 @@ namespace Protection
         /// the same algorithm factory as the decryptor and returns the cipher bytes as a Base64
         /// string.
         /// </summary>
-        internal static string ODKGNMDHMDFFCDAFHNINMIGKAGDHOLFMHMLO(string plainValue, string plainKey)
+        internal static string EncryptToBase64(string plainValue, string plainKey)
         {
           
                 byte[] plainByte = Encoding.Unicode.GetBytes(plainValue);
                 byte[] plainByte1 = plainByte;
                 
                 // The key is a fresh 32-byte array. Only the IV depends on plainKey, through
-                // CIGLKHFPPMNKFJKHCPAFKAHIENCHIPICHNIJ applied to plainKey's UTF-16 bytes.
+                // DeriveIV applied to plainKey's UTF-16 bytes.
                 byte[] cipherkey = new byte[32];
 
-                byte[] cipherIV = CIGLKHFPPMNKFJKHCPAFKAHIENCHIPICHNIJ(Encoding.Unicode.GetBytes(plainKey));
+                byte[] cipherIV = DeriveIV(Encoding.Unicode.GetBytes(plainKey));
 
 
                 MemoryStream ms = new MemoryStream();
 
-                SymmetricAlgorithm sma = FHLNPHJLLKJEFKFNCHNCFMJGAPPKLOEDFMKN();
+                SymmetricAlgorithm sma = CreateCipher();
 
 
 
@@ -323,7 +323,7 @@ namespace Protection
         {
             static MarkerAttribute()
             {
-                JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                RunSharedSetup();
             }
 
             /// <summary>
@@ -345,7 +345,7 @@ namespace Protection
             {
                 static Placeholder()
                 {
-                    JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+                    RunSharedSetup();
                 }
 
                 [MethodImpl(MethodImplOptions.NoInlining)]

@@ -10,24 +10,24 @@ namespace Protection
     using static Protection.SharedHelpers;
 
     internal class TokenResolver {
-        internal static ModuleHandle hiBtWFfZP;
+        internal static ModuleHandle FirstModuleHandle;
 
         static TokenResolver()
         {
-            JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            RunSharedSetup();
             // Only the first module is used, so a token from any other module of the assembly will
             // not resolve here.
-            hiBtWFfZP = typeof(TokenResolver).Assembly.GetModules()[0].ModuleHandle;
+            FirstModuleHandle = typeof(TokenResolver).Assembly.GetModules()[0].ModuleHandle;
         }
 
-        internal static RuntimeTypeHandle e53w34m968awCm9P85taUZe(int token)
+        internal static RuntimeTypeHandle ResolveTypeHandle(int token)
         {
-            return hiBtWFfZP.GetRuntimeTypeHandleFromMetadataToken(token);
+            return FirstModuleHandle.GetRuntimeTypeHandleFromMetadataToken(token);
         }
 
-        internal static RuntimeFieldHandle q3oMVe54wE47w4v68C7s2I(int token)
+        internal static RuntimeFieldHandle ResolveFieldHandle(int token)
         {
-            return hiBtWFfZP.GetRuntimeFieldHandleFromMetadataToken(token);
+            return FirstModuleHandle.GetRuntimeFieldHandleFromMetadataToken(token);
         }
     }
 }

@@ -1,5 +1,5 @@
 /*
- * The static constructor runs the shared routine JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI before any
+ * The static constructor runs the shared routine RunSharedSetup before any
  * member is first used. Both internal methods have empty bodies, so a call to either one only
  * triggers that setup.
  */
@@ -19,10 +19,10 @@ namespace Protection
 
         static SetupHooks()
         {
-            SharedHelpers.JGPEGLBOMCPHMHHEGANHDFOMOHFPHPEGAOHI();
+            SharedHelpers.RunSharedSetup();
         }
 
-        internal static void SLV0fFIsptsZtjvFft17()
+        internal static void TriggerSetup()
         {
         }
 
