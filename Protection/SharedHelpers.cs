@@ -34,8 +34,7 @@ namespace Protection
             using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 int index = 0;
-                long length = fileStream.Length;
-                int num = (int)length;
+                int num = (int)fileStream.Length;
                 byte[] array = new byte[num];
                 
                 int count;
@@ -241,7 +240,6 @@ namespace Protection
         {
           
                 byte[] plainByte = Encoding.Unicode.GetBytes(plainValue);
-                byte[] plainByte1 = plainByte;
                 
                 // The key is a fresh 32-byte array. Only the IV depends on plainKey, through
                 // DeriveIV applied to plainKey's UTF-16 bytes.
@@ -263,7 +261,7 @@ namespace Protection
                 CryptoStream encStream = new CryptoStream(ms,
                    sma.CreateEncryptor(),
                    CryptoStreamMode.Write);
-                encStream.Write(plainByte1, 0, plainByte1.Length);
+                encStream.Write(plainByte, 0, plainByte.Length);
                 // Closing the stream writes the final block before ms is read.
                 encStream.Close();
 
