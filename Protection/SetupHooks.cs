@@ -1,7 +1,6 @@
 /*
- * The static constructor runs the shared routine RunSharedSetup before any
- * member is first used. Both internal methods have empty bodies, so a call to either one only
- * triggers that setup.
+ * The static constructor runs the shared routine RunSharedSetup before any member is first used.
+ * Both internal methods have empty bodies, so a call to either one only triggers that setup.
  */
 namespace Protection
 {

@@ -55,8 +55,8 @@ namespace Protection
         }
 
         /// <summary>
-        /// Decrypts raw cipher bytes, not Base64 text, with the algorithm from
-        /// CreateCipher, and returns the plain bytes.
+        /// Decrypts raw cipher bytes, not Base64 text, with the algorithm from CreateCipher, and
+        /// returns the plain bytes.
         /// </summary>
         static byte[] DecryptBytes(byte[] encryptedBytes)
         {
